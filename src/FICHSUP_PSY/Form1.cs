@@ -1031,7 +1031,7 @@ namespace FICHSUP_PSY
 							out iIndexTitre, out iIndexDateE, out iIndexDateS, bReplace);
 						if (iIndexDateS > 0)
 						{
-							Process.Start(sPathGexco).WaitForExit();
+							Util.OuvrirDocument(sPathGexco).WaitForExit();
 							if (MessageBox.Show("Des erreurs ont été détectées, êtes-vous sur de vouloir continuer?", "Importation du fichier " + foundRow.ItemArray[iIndexColNomFic], MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 							{
 								MessageBox.Show("Importation du fichier '" + foundRow.ItemArray[iIndexColNomFic] + "' annulée");
@@ -1053,7 +1053,7 @@ namespace FICHSUP_PSY
                         iIndexTitre, iIndexDateE, iIndexDateS, bReplace);
 					if (iIndexDateS > 0)
 					{
-						Process.Start(sPathGexco).WaitForExit();
+						Util.OuvrirDocument(sPathGexco).WaitForExit();
 						if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même importer?", "Importation du fichier "+ foundRow.ItemArray[iIndexColNomFic], 
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 						{
@@ -1297,7 +1297,7 @@ namespace FICHSUP_PSY
 				// and the method waits for it to close before asking whether to go on.
 				if (iIndexDateS > 0)
 				{
-					Process.Start(sPathApplication).WaitForExit();
+					Util.OuvrirDocument(sPathApplication).WaitForExit();
 					if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même exporter?", "Exportation du fichier " + foundRow.ItemArray[iIndexColNomFic], 
 						MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 					{
@@ -1523,7 +1523,7 @@ namespace FICHSUP_PSY
 				{
 					string nomFic = _Finess + "." + nIdAnnee + "." + System.Convert.ToString(System.Convert.ToInt32(nIdPeriode) * 3 );
 					sPathAppDir = SaveFicExp.FileName;
-					sPathAppDir = sPathAppDir.Substring(0, sPathAppDir.LastIndexOf("\\"));
+					sPathAppDir = Path.GetDirectoryName(sPathAppDir);
 
 					// The user's chosen file name only sets the target folder. The zip name is
 					// always rebuilt from FINESS, year and period times 3.
@@ -1560,7 +1560,7 @@ namespace FICHSUP_PSY
 
 					if (iIndexDateS > 0)
 					{
-						Process.Start(sPathApplication).WaitForExit();
+						Util.OuvrirDocument(sPathApplication).WaitForExit();
 						if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même exporter?", "Exportation du fichier " + foundRow.ItemArray[iIndexColNomFic], 
 							MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 						{
@@ -1612,7 +1612,7 @@ namespace FICHSUP_PSY
 			string COMPLETE_PATH_TO_FILE = sPathWorkApp + ConfigurationManager.AppSettings["doc"];
 			try
 			{
-				Process lProcess = Process.Start(COMPLETE_PATH_TO_FILE);
+				Process lProcess = Util.OuvrirDocument(COMPLETE_PATH_TO_FILE);
                 lProcess.WaitForExit();
 			}
 			catch(Exception exc)
@@ -1984,7 +1984,11 @@ namespace FICHSUP_PSY
 			{
 				this.Cursor = Cursors.WaitCursor;
 				Interface_graphique.FrmParam Frm = new FICHSUP_PSY.Interface_graphique.FrmParam();
-				Frm.Show();
+				// Modal : au démarrage, la suite du chargement lit le paramétrage saisi
+				if (Frm.ShowDialog() == DialogResult.OK && e != null)
+				{
+					MessageBox.Show("Le nouveau paramétrage sera pris en compte au prochain démarrage de l'application.");
+				}
 			}
 			catch (Exception exc)
 			{

@@ -284,7 +284,7 @@ namespace FICHSUP.Fichiers
                                     // range and the catch returns null.
                                     if (Convert.ToInt32(tabElem[compteur - position - decalage].Index) == (Convert.ToInt32(tabElem[compteur - position].Index) - 1))
                                     {
-                                        tabElem[compteur - position].Conteneur = tabElem[compteur - position - decalage].Nom;
+                                        tabElem[compteur - position].Conteneur = tabElem[compteur - position - decalage].NomElem;
                                         // A parent already typed keeps its type, so the root stays
                                         // Base and a field stays Champ.
                                         if (tabElem[compteur - position].Type == null)

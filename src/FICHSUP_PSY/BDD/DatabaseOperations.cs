@@ -490,7 +490,7 @@ namespace FICHSUP_PSY.BDD
             if (nDoublon.Rows.Count > 0)
             {
                 WriteLogDoublon(sNomLog, sNomTableDest, nDoublon);
-                Process.Start(sNomLog).WaitForExit();
+                Util.OuvrirDocument(sNomLog).WaitForExit();
             }
 
             // This finds the destination rows that share a period and establishment pair with the
@@ -716,7 +716,7 @@ namespace FICHSUP_PSY.BDD
         }
 
         //***************************************************************************
-        public void AjoutTrimPrec1(string sPathApp,string sNomTable, string[] sListKeys, string[] sListExceptFic, string sFinessG, string sFinessJ, string sTrimestre, string sAnnee, string sNomRef, string sNomTableRef)
+        public void AjoutTrimPrec(string sPathApp,string sNomTable, string[] sListKeys, string[] sListExceptFic, string sFinessG, string sFinessJ, string sTrimestre, string sAnnee, string sNomRef, string sNomTableRef)
         {
             string sPathBD = sPathApp + ConfigurationManager.AppSettings["bd"];
             string connectString = "provider = Microsoft.Jet.OLEDB.4.0;Data Source=" + sPathBD;
@@ -762,14 +762,14 @@ namespace FICHSUP_PSY.BDD
                 if (MessageBox.Show("Des enregistrements du trimestre précédent ont été trouvés, "
                                     + "souhaitez-vous les importer dans le trimestre en cours?") == DialogResult.OK)
                 {
-                    if( ! moAcBD.doREQ_ACT("ALTER TABLE WksRep DROP COLUMN N°"))
+                    if( ! moAcBD.doREQ_ACT("ALTER TABLE WksRep DROP COLUMN NOBS"))
                        throw new Exception ("Erreur de report du trimestre précédent.");
                 }
             }
             // This update and the insert below run whatever the answer to the prompt was. The
-            // carried-over rows are stamped with the current quarter and year before they are
-            // appended.
-            if ( ! moAcBD.doREQ_ACT("UPDATE WksRep set Trimestre = '" + EchapperQuote(sTrimestre) + "', Annee = '" + EchapperQuote(sAnnee) + "'"))
+            // carried-over rows are stamped with the current period's dates before they are
+            // appended, and get new NOBS keys since that column was dropped.
+            if ( ! moAcBD.doREQ_ACT("UPDATE WksRep set DATEDEBUT = '" + EchapperQuote(sDateTrimEC[0]) + "', DATEFIN = '" + EchapperQuote(sDateTrimEC[1]) + "'"))
                 throw new Exception("Erreur de report du trimestre précédent.");
             
             if (!moAcBD.doREQ_ACT("INSERT INTO " + sNomTable + " SELECT * FROM WksRep"))

@@ -3,6 +3,7 @@
 using System;
 using System.Windows.Forms;
 using System.IO;
+using System.Diagnostics;
 using System.Configuration;
 using Quatevia.Commun.ParametrageRepertoire;
 using FICHSUP_PSY.BDD;
@@ -60,6 +61,20 @@ namespace FICHSUP_PSY.Classe
             // folder is set.
             _oMet.InfoCfg(_PathApplication, out _Version, out _CfgFileName, _PathApplication
                         + ConfigurationManager.AppSettings["cfg"]);
+        }
+
+        /// <summary>
+        /// Ouvre un document (manuel, journal) avec la visionneuse du poste et renvoie son processus.
+        /// Sous Unix, Process.Start(fichier) de Mono refuse les fichiers non exécutables : on passe
+        /// par xdg-open.
+        /// </summary>
+        public static Process OuvrirDocument(string sChemin)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                return Process.Start("xdg-open", "\"" + sChemin.Replace('\\', '/') + "\"");
+            }
+            return Process.Start(sChemin);
         }
 
         /// <summary>
