@@ -93,7 +93,7 @@ namespace nsApropos
 			this.lblProduct.ForeColor = System.Drawing.Color.Navy;
 			this.lblProduct.Location = new System.Drawing.Point(40, 272);
 			this.lblProduct.Name = "lblProduct";
-			this.lblProduct.Size = new System.Drawing.Size(336, 32);
+			this.lblProduct.Size = new System.Drawing.Size(336, 40);
 			this.lblProduct.TabIndex = 4;
 			this.lblProduct.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 			// 

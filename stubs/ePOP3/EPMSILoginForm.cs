@@ -23,12 +23,14 @@ namespace Quatevia.ePOP3.Interface.Client
             lblIdentifiant.Text = "Identifiant";
             lblIdentifiant.SetBounds(10, 15, 90, 20);
             txtIdentifiant = new TextBox();
+            txtIdentifiant.Name = "txtIdentifiant";
             txtIdentifiant.SetBounds(105, 12, 185, 20);
 
             Label lblMotDePasse = new Label();
             lblMotDePasse.Text = "Mot de passe";
             lblMotDePasse.SetBounds(10, 45, 90, 20);
             txtMotDePasse = new TextBox();
+            txtMotDePasse.Name = "txtMotDePasse";
             txtMotDePasse.UseSystemPasswordChar = true;
             txtMotDePasse.SetBounds(105, 42, 185, 20);
 

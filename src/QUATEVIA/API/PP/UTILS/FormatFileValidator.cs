@@ -55,9 +55,12 @@ namespace QUATEVIA.API.PP.UTILS
 		public void ValidFic(string sFicEntree, string sRepReference, string sFicErreur, string sFicResultat,
 			ref int iNbLu, ref int iNbOK, ref int iNbKO)
 		{
+			// Les lignes sont recopiées à l'identique : sans la marque d'ordre d'octets que l'UTF-8
+			// par défaut de Mono ajouterait en tête du fichier
+			Encoding oEncodage = Encoding.Default.GetPreamble().Length > 0 ? new UTF8Encoding(false) : Encoding.Default;
 			StreamReader sr = new StreamReader(sFicEntree, Encoding.Default);
-			StreamWriter swErreur = new StreamWriter(sFicErreur, false, Encoding.Default);
-			StreamWriter swResultat = new StreamWriter(sFicResultat, false, Encoding.Default);
+			StreamWriter swErreur = new StreamWriter(sFicErreur, false, oEncodage);
+			StreamWriter swResultat = new StreamWriter(sFicResultat, false, oEncodage);
 			try
 			{
 				string sLigne;
