@@ -97,8 +97,8 @@ namespace FICHSUP_PSY.Tests
 		public readonly List<string> Messages = new List<string>();
 		private readonly Queue<object> reponses = new Queue<object>();
 		private readonly HashSet<Form> traitees = new HashSet<Form>();
-		// Clics postés pas encore joués : la fenêtre qui les attend n'est pas resservie
-		private static int enCours;
+		// Fenêtres dont un clic posté n'est pas encore joué : elles ne sont pas resservies
+		private static readonly HashSet<Form> attente = new HashSet<Form>();
 
 		public Dialogues(params object[] tReponses)
 		{
@@ -153,7 +153,7 @@ namespace FICHSUP_PSY.Tests
 				}
 				controles.OfType<Button>().First(b => sReponse == "Cancel" ? b.Text == "Cancel" : b.Text == "Open" || b.Text == "Save").PerformClick();
 			}
-			else if (enCours == 0 && reponses.Count > 0)
+			else if (!attente.Contains(f) && reponses.Count > 0)
 			{
 				((Action<Form>)reponses.Dequeue())(f);
 			}
@@ -173,8 +173,8 @@ namespace FICHSUP_PSY.Tests
 		/// </summary>
 		public static void Poster(Form f, Action action)
 		{
-			enCours++;
-			f.BeginInvoke((Action)(() => { try { action(); } finally { enCours--; } }));
+			attente.Add(f);
+			f.BeginInvoke((Action)(() => { try { action(); } finally { attente.Remove(f); } }));
 		}
 
 		/// <summary>

@@ -500,6 +500,9 @@ namespace FICHSUP_PSY.Interface_graphique
 				throw new NullReferenceException("Récupération de la base impossible") ;
 			}
 
+			// The grid is read-only: no add-new row (with one, an empty table makes Mono's grid fail
+			// as soon as it takes the focus).
+			dt.DefaultView.AllowNew = false;
 			// Binding must happen before the table style is applied, because the style is built
 			// from this same table; the returned grid replaces the field.
 			this.dataGrid1.DataSource=dt;

@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using FICHSUP_PSY.BDD;
+using FICHSUP_PSY.metier;
+using QUATEVIA.API.PP.UTILS;
+using QUATEVIA.API.PP.UTILS.BD;
+using Xunit;
+
+namespace FICHSUP_PSY.Tests
+{
+	/// <summary>
+	/// Importation des fichiers RPA et A01, et les contrôles sur lesquels elle repose
+	/// </summary>
+	public class ImportTests
+	{
+		public static string Acte(string sSecteur, string sIpp, string sDate, string sLieu, string sNature, string sCategorie, string sLiberal)
+		{
+			return "123456789987654321" + sSecteur.PadRight(3) + sIpp.PadRight(10) + sDate + sLieu + sNature + sCategorie + sLiberal;
+		}
+
+		// Douze actes : une ligne trop courte, un acte hors période et un lieu inconnu
+		public static readonly string[] FichierRpa =
+		{
+			Acte("G01", "P001", "05012026", "01", "01", "ME", " "),
+			Acte("G01", "P001", "06012026", "01", "01", "ME", " "),
+			Acte("G01", "P002", "07012026", "01", "01", "ME", " "),
+			Acte("G01", "P003", "08012026", "01", "01", "ME", "L"),
+			Acte("G01", "P003", "09012026", "01", "01", "ME", "L"),
+			Acte("G01", "P001", "10022026", "03", "02", "IN", " "),
+			Acte("G02", "P004", "11022026", "01", "01", "PS", " "),
+			Acte("G02", "P004", "12022026", "01", "01", "PS", "L"),
+			Acte("G02", "P005", "31032026", "02", "03", "ED", " "),
+			"1234567899876543",
+			Acte("G01", "P006", "01042026", "01", "01", "ME", " "),
+			Acte("G01", "P007", "16012026", "99", "01", "ME", " "),
+		};
+
+		public static readonly string[] AaaAttendu =
+		{
+			"G01 01 01 ME 3 2 2 1",
+			"G01 03 02 IN 1 0 1 0",
+			"G02 01 01 PS 1 1 1 1",
+			"G02 02 03 ED 1 0 1 0",
+		};
+
+		public static string Fichier(Poste p, string sNom, IEnumerable<string> lignes)
+		{
+			string sChemin = p.Chemin(sNom);
+			File.WriteAllLines(sChemin, lignes);
+			return sChemin;
+		}
+
+		/// <summary>
+		/// Importe un fichier par le bouton Importer de la fenêtre principale
+		/// </summary>
+		public static Dialogues Importer(string sType, params object[] tReponses)
+		{
+			Dialogues d = new Dialogues(tReponses);
+			d.Executer(() =>
+			{
+				Form1 f = new Form1();
+				f.Show();
+				Prive.Champ<ComboBox>(f, "cmbListFic").SelectedValue = sType;
+				Prive.Clic(f, "btnImport_Click");
+				f.Close();
+			});
+			return d;
+		}
+
+		[Fact]
+		public void ImportRpa_ErreursAcceptees_ActesAgregesDansAaa()
+		{
+			using (Poste p = new Poste())
+			{
+				string sFichier = Fichier(p, "actes.rpa", FichierRpa);
+				Dialogues d = Importer("rpa", sFichier, "Yes", "Yes");
+				Assert.Equal(AaaAttendu, p.LignesAaa());
+				Assert.Equal(4, p.Table("SELECT * FROM aaa WHERE NOFORMAT = 'A01' AND DATEDEBUT = '01012026' AND DATEFIN = '31032026'").Rows.Count);
+				Assert.Equal("Importation terminée", d.Messages.Last());
+				string sJournal = File.ReadAllText(p.Chemin("sys/login/import.txt"));
+				Assert.Contains("Ligne N° 10 : 000000101234567899876543", sJournal);
+				Assert.Contains("hors période", sJournal);
+				Assert.Contains("Lieu de l'acte | position 48 | valeur [99] | code absent", sJournal);
+				Assert.Equal(2, File.ReadAllLines(Poste.JournalXdg).Length);
+			}
+		}
+
+		[Fact]
+		public void ReImport_RemplacementRefuse_GardeLesEnregistrements()
+		{
+			using (Poste p = new Poste())
+			{
+				string sFichier = Fichier(p, "actes.rpa", FichierRpa);
+				Importer("rpa", sFichier, "Yes", "Yes");
+				string sCles = string.Join(",", p.Table("SELECT NOBS FROM aaa").Rows.Cast<DataRow>().Select(r => r[0]));
+				Dialogues d = Importer("rpa", sFichier, "Yes", "Yes", "No");
+				Assert.Equal(0, d.ReponsesRestantes);
+				Assert.Equal(sCles, string.Join(",", p.Table("SELECT NOBS FROM aaa").Rows.Cast<DataRow>().Select(r => r[0])));
+				Assert.Equal(AaaAttendu, p.LignesAaa());
+			}
+		}
+
+		[Fact]
+		public void ImportA01_AjouteSesLignesAAaa()
+		{
+			using (Poste p = new Poste())
+			{
+				string sFichier = Fichier(p, "export.ambp", new[]
+				{
+					"123456789987654321A010101202631032026G050101ME     4     0     2     0",
+					"123456789987654321A010101202631032026G050302IN    12     3     5     1",
+				});
+				Dialogues d = Importer("aaa", sFichier);
+				Assert.Equal(new[] { "G05 01 01 ME 4 0 2 0", "G05 03 02 IN 12 3 5 1" }, p.LignesAaa());
+				Assert.Equal("Importation terminée", d.Messages.Last());
+			}
+		}
+
+		[Fact]
+		public void Import_AnnuleOuFinessInvalide_RienNEstImporte()
+		{
+			using (Poste p = new Poste())
+			{
+				Assert.Equal("Importation annulée", Importer("rpa", "Cancel").Messages.Single());
+				new DatabaseOperations(new AccesBD()).CopieDataToBDD("FINESSG", "98765");
+				Assert.Contains("Veuillez saisir le N° FINESS Géographique.", Importer("rpa").Messages.Single());
+				Assert.Empty(p.LignesAaa());
+			}
+		}
+
+		[Fact]
+		public void Validateur_LongueurNumeriqueObligatoireEtListes()
+		{
+			using (Poste p = new Poste())
+			{
+				FormatFileValidator v = new FormatFileValidator(p.Chemin("sys/fmt/a01_exp.xml"));
+				string sRef = p.Chemin("sys/ref");
+				string sBon = "123456789987654321A010101202631032026G050101ME     4     0     2     0";
+				Assert.True(v.ValidFmtEnr(sBon, sRef));
+				Assert.False(v.ValidFmtEnr(sBon + " ", sRef));
+				Assert.Contains("longueur 71 au lieu de 70", v.MsgErr);
+				Assert.False(v.ValidFmtEnr(sBon.Replace("    4", "   4x"), sRef));
+				Assert.Contains("Nombre d'actes non libéraux | position 47 | valeur [    4x] | la zone doit être numérique", v.MsgErr);
+				Assert.False(v.ValidFmtEnr(sBon.Replace("G05", "   "), sRef));
+				Assert.Contains("zone obligatoire non renseignée", v.MsgErr);
+				string sLieuInconnu = sBon.Replace("G050101", "G059901");
+				Assert.False(v.ValidFmtEnr(sLieuInconnu, sRef));
+				Assert.Contains("liste de référence lieuact.txt", v.MsgErr);
+				Assert.True(v.ValidFmtEnr(sLieuInconnu, ""));
+
+				string sEntree = Fichier(p, "entree.txt", new[] { sBon, sLieuInconnu, sBon });
+				int iLu = 1, iOK = 0, iKO = 0;
+				v.ValidFic(sEntree, sRef, p.Chemin("err.txt"), p.Chemin("res.txt"), ref iLu, ref iOK, ref iKO);
+				Assert.Equal(new[] { 4, 2, 1 }, new[] { iLu, iOK, iKO });
+				Assert.Equal(new[] { sBon, sBon }, File.ReadAllLines(p.Chemin("res.txt")));
+				Assert.StartsWith("Ligne N° 2 | Lieu de l'acte", File.ReadAllLines(p.Chemin("err.txt"))[0]);
+			}
+		}
+
+		[Fact]
+		public void DecoupageEtPeriode_EcartentLignesCourtesVidesEtActesHorsPeriode()
+		{
+			using (Poste p = new Poste())
+			{
+				CMetier m = new CMetier(new AccesBD());
+				string sFmt = p.Chemin("sys/fmt/rpa.xml"), sLog = p.Chemin("log.txt");
+				string sActe = "00000001" + FichierRpa[0];
+				string sEntree = Fichier(p, "seq.txt", new[] { sActe + "suite", "00000002" + FichierRpa[9], "  ", "00000004" + FichierRpa[10], "00000005" + FichierRpa[0].Replace("05012026", "32012026") });
+				int iLu, iOK, iKO;
+				m.DecoupFic(p.RepTravail, "Test", sEntree, p.Chemin("decoupe.txt"), sLog, sFmt, "champ", "taille", out iLu, out iOK, out iKO);
+				Assert.Equal(new[] { 5, 3, 2 }, new[] { iLu, iOK, iKO });
+				Assert.Equal(sActe, File.ReadAllLines(p.Chemin("decoupe.txt"))[0]);
+				m.CompParamFic(p.RepTravail, p.Chemin("decoupe.txt"), p.Chemin("periode.txt"), sLog, "Test", sFmt, "champ", "libelle", "Date de l'acte", "taille", out iLu, out iOK, out iKO, true);
+				Assert.Equal(new[] { 3, 1, 2 }, new[] { iLu, iOK, iKO });
+				Assert.Equal(new[] { sActe }, File.ReadAllLines(p.Chemin("periode.txt")));
+				string sJournal = File.ReadAllText(sLog);
+				Assert.Contains("Ligne N° 3 : ligne vide", sJournal);
+				Assert.Contains("Ligne N° 2 : Enregistrement hors période", sJournal);
+				Assert.Contains("Ligne N° 3 : Enregistrement erroné", sJournal);
+			}
+		}
+
+		[Fact]
+		public void Regroupement_SommeDesDoublonsPlafonneeALaLargeur()
+		{
+			using (Poste p = new Poste())
+			{
+				AccesBD bd = new AccesBD();
+				DatabaseOperations oBd = new DatabaseOperations(bd);
+				string[] tChamps = { "NOBS", "FINESSJUR", "FINESSGEO", "NOFORMAT", "DATEDEBUT", "DATEFIN", "NOSECTEUR", "LIEUACT", "NATURACT", "CATPROFINT", "NBActNOL", "NBActL", "NbPAtNOL", "NbPatL" };
+				Assert.True(bd.doREQ_ACT("SELECT * INTO Source FROM aaa"));
+				foreach (string sActes in new[] { "600000", "500000" })
+					oBd.InsertEnrInBDD("", "Source", tChamps, new[] { "", "123456789", "987654321", "A01", "01012026", "31032026", "G01", "01", "01", "ME", sActes, "1", "2", "0" });
+				Dialogues d = new Dialogues();
+				d.Executer(() => oBd.GroupTable(p.RepTravail, "Source", "aaa", "champ", p.Chemin("sys/fmt/a01.xml"), p.Chemin("doublons.txt"), 6, 0));
+				Assert.Equal(new[] { "G01 01 01 ME 999999 2 4 0" }, p.LignesAaa());
+				Assert.Contains("nb d'occurences trouvées : 2", File.ReadAllText(p.Chemin("doublons.txt")));
+				Assert.Contains("2 enregistrement(s) correct(s) récupérés(s) => 1 enregistrement(s) importé(s)", d.Messages.Single());
+			}
+		}
+	}
+}
