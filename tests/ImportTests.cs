@@ -49,7 +49,8 @@ namespace FICHSUP_PSY.Tests
 
 		public static string Fichier(Poste p, string sNom, IEnumerable<string> lignes)
 		{
-			string sChemin = p.Chemin(sNom);
+			// Le programme sépare le nom du fichier de son dossier au dernier '\'
+			string sChemin = p.RepTravail + @"\" + sNom;
 			File.WriteAllLines(sChemin, lignes);
 			return sChemin;
 		}

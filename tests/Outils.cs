@@ -124,14 +124,17 @@ namespace FICHSUP_PSY.Tests
 			fil.Start();
 			if (!fil.Join(120000))
 			{
+				string sFenetres = string.Join(" / ", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + " " + x.Text));
 				fil.Abort();
-				throw new TimeoutException("Fenêtre sans réponse ; messages : " + string.Join(" / ", Messages));
+				throw new TimeoutException("Fenêtre sans réponse (" + sFenetres + ") ; messages : " + string.Join(" / ", Messages));
 			}
 			if (erreur != null) throw new Exception("Action en échec ; messages : " + string.Join(" / ", Messages), erreur);
 		}
 
 		private void Repondre()
 		{
+			// Un dialogue de fichier garde sa fenêtre d'un affichage à l'autre
+			traitees.RemoveWhere(x => !x.Visible);
 			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
 			if (f == null || traitees.Contains(f)) return;
 			List<Control> controles = Tous(f).ToList();

@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using FICHSUP.Fichiers;
+using FICHSUP_PSY.BDD;
+using QUATEVIA.API.PP.UTILS.BD;
+using Xunit;
+
+namespace FICHSUP_PSY.Tests
+{
+	/// <summary>
+	/// Exportation dans un fichier et envoi e-PMSI de l'archive A01
+	/// </summary>
+	public class ExportTests
+	{
+		private static void Enregistrer(string sFin, string sSecteur, string sActes)
+		{
+			new DatabaseOperations(new AccesBD()).InsertEnrInBDD("", "aaa",
+				new[] { "NOBS", "FINESSJUR", "FINESSGEO", "NOFORMAT", "DATEDEBUT", "DATEFIN", "NOSECTEUR", "LIEUACT", "NATURACT", "CATPROFINT", "NBActNOL", "NBActL", "NbPAtNOL", "NbPatL" },
+				new[] { "", "123456789", "987654321", "A01", "01012026", sFin, sSecteur, "01", "02", "ME", sActes, "0", "1", "0" });
+		}
+
+		private static Dialogues Cliquer(string sBouton, params object[] tReponses)
+		{
+			Dialogues d = new Dialogues(tReponses);
+			d.Executer(() =>
+			{
+				Form1 f = new Form1();
+				f.Show();
+				foreach (string s in sBouton.Split(','))
+					Prive.Clic(f, s);
+				d.Messages.Add(Prive.Champ<Label>(f, "label7").Text);
+				f.Close();
+			});
+			return d;
+		}
+
+		private static ZipArchive Ouvrir(string sZip)
+		{
+			return new ZipArchive(new MemoryStream(File.ReadAllBytes(sZip)));
+		}
+
+		private static ZipArchive Ouvrir(ZipArchiveEntry e)
+		{
+			MemoryStream ms = new MemoryStream();
+			using (Stream s = e.Open()) s.CopyTo(ms);
+			return new ZipArchive(ms);
+		}
+
+		[Fact]
+		public void ExporterDansUnFichier_DeposeLePanierDeLArchive()
+		{
+			using (Poste p = new Poste())
+			{
+				Enregistrer("31032026", "G01", "7");
+				Enregistrer("31032026", "G02", "12");
+				Enregistrer("30062026", "G03", "1");
+				string sDossier = Path.Combine(Poste.RepProfil, "export-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(sDossier);
+				Dialogues d = Cliquer("btnExportFic_Click", Path.Combine(sDossier, "panier.zip"));
+				Assert.Equal("Exportation terminée", d.Messages.Single());
+				ZipArchive panier = Ouvrir(Directory.GetFiles(sDossier).Single());
+				ZipArchive archive = Ouvrir(panier.Entries.Single(e => e.Name == "123456789.2026.3.ambp.zip"));
+				XElement desc = XElement.Load(archive.GetEntry("archive.xml").Open());
+				Assert.Equal(new[] { "123456789", "3", "2026", "ambp" }, new[] { "Finess", "Periode", "Annee", "TypeArchive" }.Select(n => desc.Element(n).Value));
+				ZipArchive donnees = Ouvrir(archive.GetEntry(desc.Element("DatafileName").Value));
+				string[] tLignes = new StreamReader(donnees.Entries.Single().Open()).ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+				Assert.Equal(new[]
+				{
+					"123456789987654321A010101202631032026G010102ME     7     0     1     0",
+					"123456789987654321A010101202631032026G020102ME    12     0     1     0",
+				}, tLignes);
+			}
+		}
+
+		[Fact]
+		public void Exporter_RepertoireDeTravailOuPeriodeVide_Refuse()
+		{
+			using (Poste p = new Poste())
+			{
+				string sDossier = Path.Combine(Poste.RepProfil, "export-" + Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(sDossier);
+				Dialogues d = Cliquer("btnExportFic_Click,btnExportFic_Click", p.Chemin("panier.zip"), Path.Combine(sDossier, "panier.zip"));
+				Assert.Contains("Vous ne pouvez pas enregistrer le fichier dans ce répertoire", d.Messages[0]);
+				Assert.Contains("Fichier aaa vide", d.Messages[1]);
+				Assert.Empty(Directory.GetFiles(sDossier));
+			}
+		}
+
+		private static string Depot()
+		{
+			string sDepot = Path.Combine(Poste.RepApplication, "depot-epmsi");
+			if (Directory.Exists(sDepot)) Directory.Delete(sDepot, true);
+			return sDepot;
+		}
+
+		[Fact]
+		public void EnvoiEPmsi_PanierTransmisEtArchiveSauvegardee()
+		{
+			using (Poste p = new Poste())
+			{
+				Enregistrer("31032026", "G01", "7");
+				string sDepot = Depot();
+				Dialogues d = Cliquer("btnePOP_Click", Dialogues.Saisir("OK", "txtIdentifiant", "etab", "txtMotDePasse", "secret"));
+				Assert.Equal(0, d.ReponsesRestantes);
+				ZipArchive panier = Ouvrir(Directory.GetFiles(sDepot).Single());
+				Assert.Contains(panier.Entries, e => e.Name == "123456789.2026.3.ambp.zip");
+				Assert.StartsWith("123456789.2026.3.ambp_", Path.GetFileName(Directory.GetFiles(p.Chemin("Sauvegarde")).Single()));
+			}
+		}
+
+		[Fact]
+		public void EnvoiEPmsi_SansIdentifiants_Refuse()
+		{
+			using (Poste p = new Poste())
+			{
+				Enregistrer("31032026", "G01", "7");
+				string sDepot = Depot();
+				Dialogues d = Cliquer("btnePOP_Click", Dialogues.Saisir("Annuler"));
+				Assert.Contains("Identifiant ou mot de passe e-PMSI manquant", d.Messages[0]);
+				Assert.False(Directory.Exists(sDepot) && Directory.GetFiles(sDepot).Any());
+				Assert.False(Directory.Exists(p.Chemin("Sauvegarde")));
+			}
+		}
+
+		[Fact]
+		public void Archive_VerifieeEntiere_TronqueeRefusee()
+		{
+			using (Poste p = new Poste())
+			{
+				string sDonnees = p.Chemin("donnees.ambp"), sZip = p.Chemin("archive.zip");
+				File.WriteAllText(sDonnees, "ligne 1\nligne 2\n");
+				GestionArchivePop.ePOPArchive a = new GestionArchivePop.ePOPArchive();
+				a.ajoutFichier(sDonnees);
+				a.Finess = "123456789";
+				a.DatafileName = "Data.zip";
+				a.ArchiveFilePath = sZip;
+				a.RepertoireTemporaire = p.Chemin("tmp");
+				a.construitArchive();
+				a.verifieArchive(sZip);
+				a.razArchive();
+				Assert.Equal(new[] { "archive.xml", "Data.zip" }, Ouvrir(sZip).Entries.Select(e => e.Name).OrderBy(n => n));
+				byte[] tOctets = File.ReadAllBytes(sZip);
+				File.WriteAllBytes(sZip, tOctets.Take(tOctets.Length - 30).ToArray());
+				Assert.ThrowsAny<Exception>(() => new GestionArchivePop.ePOPArchive().verifieArchive(sZip));
+			}
+		}
+
+		[Fact]
+		public void LargeurFixe_TexteAGaucheEntierADroite_AutresTypesRefuses()
+		{
+			using (Poste p = new Poste())
+			{
+				Enregistrer("31032026", "G01", "7");
+				CFichierText f = new CFichierText();
+				using (StreamWriter sw = new StreamWriter(p.Chemin("fixe.txt")))
+				{
+					f.RemplirFichierFixe(p.RepTravail, sw, "aaa", "SELECT NOSECTEUR, NBActNOL FROM aaa", new[] { 5, 4 }, 0);
+				}
+				Assert.Equal(new[] { "G01     7" }, File.ReadAllLines(p.Chemin("fixe.txt")));
+				using (StreamWriter sw = new StreamWriter(p.Chemin("reel.txt")))
+				{
+					Exception e = Assert.ThrowsAny<Exception>(() => f.RemplirFichierFixe(p.RepTravail, sw, "aaa", "SELECT NOSECTEUR, AVG(NBActNOL) AS Moyenne FROM aaa GROUP BY NOSECTEUR", new[] { 5, 4 }, 0));
+					Assert.Equal("Type de données incompatible", e.Message);
+				}
+			}
+		}
+	}
+}
