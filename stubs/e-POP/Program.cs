@@ -13,7 +13,9 @@ namespace ePOPSubstitut
         [STAThread]
         static void Main()
         {
-            IniFile ini = new IniFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "epop.ini"));
+            // Lancé par FICHSUP-PSY sous la forme dossier\e-POP.exe : le '\' sépare aussi le dossier
+            string sDossier = Path.GetDirectoryName(typeof(Program).Assembly.Location.Replace('\\', Path.DirectorySeparatorChar));
+            IniFile ini = new IniFile(Path.Combine(sDossier, "epop.ini"));
             string sMessage = "Fichier à transmettre : " + ini.IniReadValue("export", "nomfic");
             Console.WriteLine(sMessage);
             MessageBox.Show(sMessage, "e-POP");
