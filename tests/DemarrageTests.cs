@@ -119,6 +119,8 @@ namespace FICHSUP_PSY.Tests
 					f.Close();
 				});
 				Assert.Contains("prochain démarrage", Assert.Single(d.Messages));
+				// Enregistré dans le user.config de l'utilisateur
+				Assert.Contains(sSauvegarde, File.ReadAllText(Directory.GetFiles(Path.Combine(Poste.RepProfil, "data"), "user.config", SearchOption.AllDirectories).Single()));
 				Assert.Equal(sSauvegarde, Quatevia.Commun.ParametrageRepertoire.Properties.Settings.Default.RepertoireSauvegarde);
 				Assert.True(FICHSUP_PSY.Properties.Settings.Default.AfficheParam);
 			}
