@@ -16,13 +16,6 @@ namespace FICHSUP_PSY.Tests
 	/// </summary>
 	public class ExportTests
 	{
-		private static void Enregistrer(string sFin, string sSecteur, string sActes)
-		{
-			new DatabaseOperations(new AccesBD()).InsertEnrInBDD("", "aaa",
-				new[] { "NOBS", "FINESSJUR", "FINESSGEO", "NOFORMAT", "DATEDEBUT", "DATEFIN", "NOSECTEUR", "LIEUACT", "NATURACT", "CATPROFINT", "NBActNOL", "NBActL", "NbPAtNOL", "NbPatL" },
-				new[] { "", "123456789", "987654321", "A01", "01012026", sFin, sSecteur, "01", "02", "ME", sActes, "0", "1", "0" });
-		}
-
 		private static Dialogues Cliquer(string sBouton, params object[] tReponses)
 		{
 			Dialogues d = new Dialogues(tReponses);
@@ -55,9 +48,9 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01", "7");
-				Enregistrer("31032026", "G02", "12");
-				Enregistrer("30062026", "G03", "1");
+				p.Enregistrer("aaa", "31032026", "G01 01 02 ME", "7 0 1 0");
+				p.Enregistrer("aaa", "31032026", "G02 01 02 ME", "12 0 1 0");
+				p.Enregistrer("aaa", "30062026", "G03 01 02 ME", "1 0 1 0");
 				string sDossier = Path.Combine(Poste.RepProfil, "export-" + Guid.NewGuid().ToString("N"));
 				Directory.CreateDirectory(sDossier);
 				Dialogues d = Cliquer("btnExportFic_Click", Path.Combine(sDossier, "panier.zip"));
@@ -102,7 +95,7 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01", "7");
+				p.Enregistrer("aaa", "31032026", "G01 01 02 ME", "7 0 1 0");
 				string sDepot = Depot();
 				Dialogues d = Cliquer("btnePOP_Click", Dialogues.Saisir("OK", "txtIdentifiant", "etab", "txtMotDePasse", "secret"));
 				Assert.Equal(0, d.ReponsesRestantes);
@@ -117,7 +110,7 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01", "7");
+				p.Enregistrer("aaa", "31032026", "G01 01 02 ME", "7 0 1 0");
 				string sDepot = Depot();
 				Dialogues d = Cliquer("btnePOP_Click", Dialogues.Saisir("Annuler"));
 				Assert.Contains("Identifiant ou mot de passe e-PMSI manquant", d.Messages[0]);
@@ -154,7 +147,7 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01", "7");
+				p.Enregistrer("aaa", "31032026", "G01 01 02 ME", "7 0 1 0");
 				CFichierText f = new CFichierText();
 				using (StreamWriter sw = new StreamWriter(p.Chemin("fixe.txt")))
 				{

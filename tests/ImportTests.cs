@@ -192,10 +192,9 @@ namespace FICHSUP_PSY.Tests
 			{
 				AccesBD bd = new AccesBD();
 				DatabaseOperations oBd = new DatabaseOperations(bd);
-				string[] tChamps = { "NOBS", "FINESSJUR", "FINESSGEO", "NOFORMAT", "DATEDEBUT", "DATEFIN", "NOSECTEUR", "LIEUACT", "NATURACT", "CATPROFINT", "NBActNOL", "NBActL", "NbPAtNOL", "NbPatL" };
 				Assert.True(bd.doREQ_ACT("SELECT * INTO Source FROM aaa"));
-				foreach (string sActes in new[] { "600000", "500000" })
-					oBd.InsertEnrInBDD("", "Source", tChamps, new[] { "", "123456789", "987654321", "A01", "01012026", "31032026", "G01", "01", "01", "ME", sActes, "1", "2", "0" });
+				p.Enregistrer("Source", "31032026", "G01 01 01 ME", "600000 1 2 0");
+				p.Enregistrer("Source", "31032026", "G01 01 01 ME", "500000 1 2 0");
 				Dialogues d = new Dialogues();
 				d.Executer(() => oBd.GroupTable(p.RepTravail, "Source", "aaa", "champ", p.Chemin("sys/fmt/a01.xml"), p.Chemin("doublons.txt"), 6, 0));
 				Assert.Equal(new[] { "G01 01 01 ME 999999 2 4 0" }, p.LignesAaa());

@@ -61,6 +61,18 @@ namespace FICHSUP_PSY.Tests
 			File.Delete(JournalXdg);
 		}
 
+		public static readonly string[] ChampsAaa = { "NOBS", "FINESSJUR", "FINESSGEO", "NOFORMAT", "DATEDEBUT", "DATEFIN", "NOSECTEUR", "LIEUACT", "NATURACT", "CATPROFINT", "NBActNOL", "NBActL", "NbPAtNOL", "NbPatL" };
+
+		/// <summary>
+		/// Ajoute un enregistrement A01 de l'établissement débutant le 01/01/2026 : "secteur lieu nature
+		/// catégorie" et "actesNOL actesL patNOL patL"
+		/// </summary>
+		public void Enregistrer(string sTable, string sFin, string sCles, string sComptes)
+		{
+			new DatabaseOperations(new AccesBD()).InsertEnrInBDD("", sTable, ChampsAaa,
+				new[] { "", "123456789", "987654321", "A01", "01012026", sFin }.Concat(sCles.Split(' ')).Concat(sComptes.Split(' ')).ToArray());
+		}
+
 		public string Chemin(string sRelatif)
 		{
 			return Path.Combine(RepTravail, sRelatif);

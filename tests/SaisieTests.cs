@@ -13,14 +13,6 @@ namespace FICHSUP_PSY.Tests
 	/// </summary>
 	public class SaisieTests
 	{
-		private static readonly string[] tChamps = { "NOBS", "FINESSJUR", "FINESSGEO", "NOFORMAT", "DATEDEBUT", "DATEFIN", "NOSECTEUR", "LIEUACT", "NATURACT", "CATPROFINT", "NBActNOL", "NBActL", "NbPAtNOL", "NbPatL" };
-
-		private static void Enregistrer(string sFin, string sCles, string sComptes)
-		{
-			new DatabaseOperations(new AccesBD()).InsertEnrInBDD("", "aaa", tChamps,
-				new[] { "", "123456789", "987654321", "A01", "01012026", sFin }.Concat(sCles.Split(' ')).Concat(sComptes.Split(' ')).ToArray());
-		}
-
 		/// <summary>
 		/// Ouvre la liste par le bouton Saisir de la fenêtre principale
 		/// </summary>
@@ -56,9 +48,9 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01 01 01 ME", "1 2 3 4");
-				Enregistrer("31032026", "G02 01 01 ME", "1 0 1 0");
-				Enregistrer("30062026", "G03 01 01 ME", "1 0 1 0");
+				p.Enregistrer("aaa", "31032026", "G01 01 01 ME", "1 2 3 4");
+				p.Enregistrer("aaa", "31032026", "G02 01 01 ME", "1 0 1 0");
+				p.Enregistrer("aaa", "30062026", "G03 01 01 ME", "1 0 1 0");
 				string[] tSecteurs = null;
 				Saisir(LireListe(dt => tSecteurs = dt.Rows.Cast<DataRow>().Select(r => r["NOSECTEUR"].ToString()).ToArray()));
 				Assert.Equal(new[] { "G02", "G01" }, tSecteurs);
@@ -86,8 +78,8 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01 01 01 ME", "1 2 3 4");
-				Enregistrer("31032026", "G02 01 01 ME", "1 0 1 0");
+				p.Enregistrer("aaa", "31032026", "G01 01 01 ME", "1 2 3 4");
+				p.Enregistrer("aaa", "31032026", "G02 01 01 ME", "1 0 1 0");
 				Saisir(Selectionner(0, "btnUpdate_Click"), Dialogues.Saisir("Enregistrer", "txtNBActNOL", "42"), LireListe(dt => { }));
 				Assert.Equal(new[] { "G01 01 01 ME 1 2 3 4", "G02 01 01 ME 42 0 1 0" }, p.LignesAaa());
 			}
@@ -98,8 +90,8 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01 01 01 ME", "1 2 3 4");
-				Enregistrer("31032026", "G02 01 01 ME", "1 0 1 0");
+				p.Enregistrer("aaa", "31032026", "G01 01 01 ME", "1 2 3 4");
+				p.Enregistrer("aaa", "31032026", "G02 01 01 ME", "1 0 1 0");
 				Saisir(Selectionner(0, "btnDelete_Click"), "No", Selectionner(0, "btnDelete_Click"), "Yes", LireListe(dt => { }));
 				Assert.Equal(new[] { "G01 01 01 ME 1 2 3 4" }, p.LignesAaa());
 			}
@@ -110,8 +102,8 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste(sPeriode: "2"))
 			{
-				Enregistrer("31032026", "G01 01 01 ME", "1 2 3 4");
-				Enregistrer("31032026", "G02 02 03 ED", "1 0 1 0");
+				p.Enregistrer("aaa", "31032026", "G01 01 01 ME", "1 2 3 4");
+				p.Enregistrer("aaa", "31032026", "G02 02 03 ED", "1 0 1 0");
 				int iLignes = 0;
 				Dialogues d = Saisir(LireListe(dt => iLignes = dt.Rows.Count));
 				Assert.Equal(2, iLignes);
@@ -127,7 +119,7 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
-				Enregistrer("31032026", "G01 01 01 ME", "1 2 3 4");
+				p.Enregistrer("aaa", "31032026", "G01 01 01 ME", "1 2 3 4");
 				Dialogues d = Saisir(Dialogues.Cliquer("btnNew_Click"),
 					Dialogues.Saisir("Enregistrer", "txtLIEUACT", "01", "txtNATURACT", "01", "txtCATPROFINT", "ME"),
 					Dialogues.Saisir("Enregistrer", "txtNOSECTEUR", "G01", "txtNBActL", "1x"),
