@@ -227,7 +227,7 @@ namespace System.Data.OleDb
 
             Dictionary<string, string> cles = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             bool section = false;
-            foreach (string brute in File.ReadAllLines(Trouver(dossier, "schema.ini"), Encoding.Default))
+            foreach (string brute in File.ReadAllLines(Path.Combine(dossier, "schema.ini"), Encoding.Default))
             {
                 string ligne = brute.Trim();
                 int egal = ligne.IndexOf('=');
@@ -268,7 +268,7 @@ namespace System.Data.OleDb
                 cmd.ExecuteNonQuery();
 
             int nb = 0;
-            string[] lignes = File.ReadAllLines(Trouver(dossier, fichier), Encoding.Default);
+            string[] lignes = File.ReadAllLines(Path.Combine(dossier, fichier), Encoding.Default);
             using (SqliteTransaction tr = cn.BeginTransaction())
             using (SqliteCommand ins = new SqliteCommand("INSERT INTO " + table + " VALUES (" + string.Join(", ", parametres) + ")", cn, tr))
             {
@@ -331,17 +331,6 @@ namespace System.Data.OleDb
             if (type == "REAL")
                 return double.TryParse(champ.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out reel) ? (object)reel : DBNull.Value;
             return champ;
-        }
-
-        // Windows ignore la casse des noms de fichiers (schema.ini, Schema.INI...) : on fait de même.
-        private static string Trouver(string dossier, string nom)
-        {
-            string chemin = Path.Combine(dossier, nom);
-            if (!File.Exists(chemin) && Directory.Exists(dossier))
-                foreach (string f in Directory.GetFiles(dossier))
-                    if (Path.GetFileName(f).Equals(nom, StringComparison.OrdinalIgnoreCase))
-                        return f;
-            return chemin;
         }
     }
 }
