@@ -147,7 +147,7 @@ namespace FICHSUP_PSY.Tests
 		{
 			// Un dialogue de fichier garde sa fenêtre d'un affichage à l'autre
 			traitees.RemoveWhere(x => !x.Visible);
-			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
+			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible && !x.InvokeRequired);
 			if (f == null || traitees.Contains(f)) return;
 			List<Control> controles = Tous(f).ToList();
 			if (f.GetType().Name == "MessageBoxForm")
