@@ -42,12 +42,7 @@ namespace UtilPOP
             }
             else
             {
-                // Fin de la section : section suivante ou fin de fichier
-                int iFin = iSection + 1;
-                while (iFin < lignes.Count && !EstSection(lignes[iFin]))
-                {
-                    iFin++;
-                }
+                int iFin = FinSection(lignes, iSection);
                 int iCle = ChercheCle(lignes, iSection + 1, iFin, Key);
                 if (iCle >= 0)
                 {
@@ -82,11 +77,7 @@ namespace UtilPOP
             {
                 return "";
             }
-            int iFin = iSection + 1;
-            while (iFin < lignes.Count && !EstSection(lignes[iFin]))
-            {
-                iFin++;
-            }
+            int iFin = FinSection(lignes, iSection);
             int iCle = ChercheCle(lignes, iSection + 1, iFin, Key);
             if (iCle < 0)
             {
@@ -100,6 +91,17 @@ namespace UtilPOP
         {
             string s = sLigne.Trim();
             return s.StartsWith("[") && s.EndsWith("]");
+        }
+
+        // Fin de la section : section suivante ou fin de fichier
+        private static int FinSection(List<string> lignes, int iSection)
+        {
+            int iFin = iSection + 1;
+            while (iFin < lignes.Count && !EstSection(lignes[iFin]))
+            {
+                iFin++;
+            }
+            return iFin;
         }
 
         private static int ChercheSection(List<string> lignes, string Section)

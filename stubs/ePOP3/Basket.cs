@@ -5,8 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace Quatevia.ePOP3
 {
@@ -65,22 +63,8 @@ namespace Quatevia.ePOP3
         /// </summary>
         public static string CalculateEpopSigning()
         {
-            using (MD5 md5 = MD5.Create())
-            {
-                foreach (string sFichier in s_panierCourant.m_lstFichiers)
-                {
-                    byte[] contenu = File.ReadAllBytes(sFichier);
-                    md5.TransformBlock(contenu, 0, contenu.Length, null, 0);
-                }
-                md5.TransformFinalBlock(new byte[0], 0, 0);
-                StringBuilder sb = new StringBuilder();
-                foreach (byte b in md5.Hash)
-                {
-                    sb.Append(b.ToString("x2"));
-                }
-                s_panierCourant.Signature = sb.ToString();
-                return s_panierCourant.Signature;
-            }
+            s_panierCourant.Signature = UtilPOP.ControlIntegrite.CalculVersion(s_panierCourant.m_lstFichiers.ToArray());
+            return s_panierCourant.Signature;
         }
     }
 }
