@@ -18,17 +18,12 @@ namespace FICHSUP_PSY.Tests
 	{
 		private static Dialogues Cliquer(string sBouton, params object[] tReponses)
 		{
-			Dialogues d = new Dialogues(tReponses);
-			d.Executer(() =>
+			return Dialogues.SurFenetrePrincipale((f, d) =>
 			{
-				Form1 f = new Form1();
-				f.Show();
 				foreach (string s in sBouton.Split(','))
 					Prive.Clic(f, s);
 				d.Messages.Add(Prive.Champ<Label>(f, "label7").Text);
-				f.Close();
-			});
-			return d;
+			}, tReponses);
 		}
 
 		private static ZipArchive Ouvrir(string sZip)

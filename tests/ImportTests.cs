@@ -60,16 +60,11 @@ namespace FICHSUP_PSY.Tests
 		/// </summary>
 		public static Dialogues Importer(string sType, params object[] tReponses)
 		{
-			Dialogues d = new Dialogues(tReponses);
-			d.Executer(() =>
+			return Dialogues.SurFenetrePrincipale((f, d) =>
 			{
-				Form1 f = new Form1();
-				f.Show();
 				Prive.Champ<ComboBox>(f, "cmbListFic").SelectedValue = sType;
 				Prive.Clic(f, "btnImport_Click");
-				f.Close();
-			});
-			return d;
+			}, tReponses);
 		}
 
 		[Fact]

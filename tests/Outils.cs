@@ -174,6 +174,22 @@ namespace FICHSUP_PSY.Tests
 			}
 		}
 
+		/// <summary>
+		/// Joue une action sur la fenêtre principale, ouverte puis refermée autour d'elle
+		/// </summary>
+		public static Dialogues SurFenetrePrincipale(Action<Form1, Dialogues> action, params object[] tReponses)
+		{
+			Dialogues d = new Dialogues(tReponses);
+			d.Executer(() =>
+			{
+				Form1 f = new Form1();
+				f.Show();
+				action(f, d);
+				f.Close();
+			});
+			return d;
+		}
+
 		public static IEnumerable<Control> Tous(Control c)
 		{
 			foreach (Control x in c.Controls)

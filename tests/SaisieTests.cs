@@ -18,15 +18,7 @@ namespace FICHSUP_PSY.Tests
 		/// </summary>
 		private static Dialogues Saisir(params object[] tReponses)
 		{
-			Dialogues d = new Dialogues(tReponses);
-			d.Executer(() =>
-			{
-				Form1 f = new Form1();
-				f.Show();
-				Prive.Clic(f, "btnEdit_Click");
-				f.Close();
-			});
-			return d;
+			return Dialogues.SurFenetrePrincipale((f, d) => Prive.Clic(f, "btnEdit_Click"), tReponses);
 		}
 
 		private static Action<Form> Selectionner(int iLigne, string sBouton)
