@@ -1985,10 +1985,7 @@ namespace FICHSUP_PSY
 				this.Cursor = Cursors.WaitCursor;
 				Interface_graphique.FrmParam Frm = new FICHSUP_PSY.Interface_graphique.FrmParam();
 				// Modal : au démarrage, la suite du chargement lit le paramétrage saisi
-				if (Frm.ShowDialog() == DialogResult.OK && e != null)
-				{
-					MessageBox.Show("Le nouveau paramétrage sera pris en compte au prochain démarrage de l'application.");
-				}
+				Frm.ShowDialog();
 			}
 			catch (Exception exc)
 			{

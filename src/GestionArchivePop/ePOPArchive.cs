@@ -53,10 +53,6 @@ namespace GestionArchivePop
         /// </summary>
         public void construitArchive()
         {
-            if (m_lstFichiers.Count == 0)
-            {
-                throw new Exception("Aucun fichier de données à archiver");
-            }
             string sRepTravail = RepTravail();
             if (Directory.Exists(sRepTravail))
             {

@@ -17,11 +17,8 @@ namespace Quatevia.ePOP3
 
         public Basket(string name)
         {
-            Nom = name;
             s_panierCourant = this;
         }
-
-        public string Nom { get; private set; }
 
         /// <summary>Somme MD5 des fichiers, écrite dans le panier exporté (signature.md5)</summary>
         public string Signature { get; private set; }

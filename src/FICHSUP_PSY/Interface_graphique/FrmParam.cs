@@ -181,10 +181,6 @@ namespace FICHSUP_PSY.Interface_graphique
 		{
 			try
 			{
-				if (txtTravail.Text.Trim() == "" || txtSauvegarde.Text.Trim() == "")
-				{
-					throw new Exception("Veuillez indiquer le répertoire de travail et le répertoire de sauvegarde.");
-				}
 				string sSysTravail = Path.Combine(txtTravail.Text.Trim(), "sys");
 				if (!Directory.Exists(sSysTravail))
 				{

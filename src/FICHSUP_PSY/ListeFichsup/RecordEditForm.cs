@@ -29,7 +29,6 @@ namespace FICHSUP_PSY.ListeFichsup
 		private string sNomRef;
 		private string sChaineConnexion;
 		private string sIdentifiant;
-		private int iCurrentRowIndex;
 		private ISaisie.eRetourTrt TypeTrt;
 		private DataTable dtFormat;
 		private string[] sListChamps;
@@ -51,7 +50,6 @@ namespace FICHSUP_PSY.ListeFichsup
 
 			this.sPathApp = sPathApp;
 			this.sIdentifiant = sIdentifiant;
-			this.iCurrentRowIndex = iCurrentRowIndex;
 			this.TypeTrt = TypeTrt;
 			this.sChaineConnexion = "provider = Microsoft.Jet.OLEDB.4.0;Data Source=" + sPathApp + ConfigurationManager.AppSettings["bd"];
 

@@ -30,7 +30,6 @@ namespace QUATEVIA.API.PP.UTILS
 		{
 			DataSet dsFormat = new DataSet();
 			XmlReaderSettings settings = new XmlReaderSettings();
-			settings.DtdProcessing = DtdProcessing.Prohibit;
 			settings.XmlResolver = null;
 			using (XmlReader xmlReader = XmlReader.Create(sFicFormat, settings))
 			{
