@@ -721,7 +721,8 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("FINESSJ", "");
 				//13.Met à jour le titre de l'application		
-				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg); }
+				catch (NullReferenceException) { }
 				MessageBox.Show(
 					FException.GetBaseException().GetType() + " : " +
 					FException.GetBaseException().Message +
@@ -770,7 +771,8 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("FINESSG", "");
 				//13.Met à jour le titre de l'application		
-				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg); }
+				catch (NullReferenceException) { }
 				MessageBox.Show(
 					FException.GetBaseException().GetType() + " : " +
 					FException.GetBaseException().Message +
