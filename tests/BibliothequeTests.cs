@@ -14,6 +14,7 @@ namespace FICHSUP_PSY.Tests
 	/// <summary>
 	/// Les classes publiques de fichiers, de catalogue et de formats, appelées directement
 	/// </summary>
+	[Collection("Profil")]
 	public class BibliothequeTests
 	{
 		private const string XmlImbrique = "<racine version=\"1\"><table id=\"a\"><champ>1</champ><autre>2</autre></table><table id=\"b\"><champ>3</champ><autre>4</autre></table></racine>";
@@ -57,12 +58,21 @@ namespace FICHSUP_PSY.Tests
 				Assert.Equal(new[] { "G01;3" }, File.ReadAllLines(p.Chemin("sep.txt")));
 				Assert.Equal(1, f.nblig);
 				Assert.Throws<ArgumentException>(() => f.RemplirFichierSep(p.RepTravail, new StreamWriter(p.Chemin("x.txt")), "aaa", "SELECT NOSECTEUR FROM aaa", "a_1"));
-				Exception e = Assert.ThrowsAny<Exception>(() => f.RemplirFichierSep(p.RepTravail, new StreamWriter(p.Chemin("y.txt")), "Config", "SELECT * FROM Config WHERE Statut = Annee", "|"));
+				Exception e = Assert.Throws<Exception>(() => f.RemplirFichierSep(p.RepTravail, new StreamWriter(p.Chemin("y.txt")), "Config", "SELECT * FROM Config WHERE Statut = Annee", "|"));
 				Assert.Equal("Fichier vide", e.Message);
 
 				File.WriteAllLines(p.Chemin("mois.txt"), new[] { "123456789A2026-012FIN" });
 				f.RemplaceMoisFichier(p.Chemin("mois.txt"), p.Chemin("mois0.txt"));
 				Assert.Equal(new[] { "123456789A2026-000FIN" }, File.ReadAllLines(p.Chemin("mois0.txt")));
+			}
+		}
+
+		[Fact]
+		public void RequeteRefusee_Signalee()
+		{
+			using (Poste p = new Poste())
+			{
+				Assert.False(new AccesBD().doREQ_ACT("DROP TABLE Inconnue"));
 			}
 		}
 

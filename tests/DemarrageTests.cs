@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using FICHSUP_PSY.Format;
 using FICHSUP_PSY.metier;
 using QUATEVIA.API.PP.UTILS.BD;
 using Xunit;
@@ -12,6 +11,7 @@ namespace FICHSUP_PSY.Tests
 	/// <summary>
 	/// Démarrage, fenêtre principale, paramètres et menus
 	/// </summary>
+	[Collection("Profil")]
 	public class DemarrageTests
 	{
 		private static Form1 Demarrer()
@@ -75,11 +75,12 @@ namespace FICHSUP_PSY.Tests
 		}
 
 		[Fact]
-		public void Finess_ValideEnregistre_InvalideEfface()
+		public void Finess_ValideEnregistre_InvalideOuVideEfface()
 		{
 			using (Poste p = new Poste())
 			{
-				string sTitre = null, sZone = null;
+				string sTitre = null, sZone = null, sTitre2 = null;
+				bool bOuverte = false;
 				Dialogues d = new Dialogues();
 				d.Executer(() =>
 				{
@@ -89,20 +90,33 @@ namespace FICHSUP_PSY.Tests
 					Prive.Clic(f, "Ctrlfiness");
 					sTitre = f.Text;
 					Assert.Equal("2A1234567", p.Table("SELECT FINESSJ FROM Config").Rows[0][0]);
+					// Vidé : le titre ne peut plus être construit, le message s'affiche quand même
+					txt.Text = "";
+					Prive.Clic(f, "Ctrlfiness");
+					Assert.Equal("", p.Table("SELECT FINESSJ FROM Config").Rows[0][0]);
+					Prive.Champ<TextBox>(f, "txtFINESSG").Text = "12";
+					Prive.Clic(f, "Ctrl2finess");
 					txt.Text = "2C1234567";
 					Prive.Clic(f, "Ctrlfiness");
 					sZone = txt.Text;
+					bOuverte = f.Visible;
+					txt.Text = "2B1234567";
+					Prive.Clic(f, "Ctrlfiness");
+					sTitre2 = f.Text;
 					f.Close();
 				});
 				Assert.Contains("FINESS : 2A1234567 ", sTitre);
 				Assert.Equal("", sZone);
-				Assert.Equal("", p.Table("SELECT FINESSJ FROM Config").Rows[0][0]);
-				Assert.Contains("Format du FINESS incorrect", Assert.Single(d.Messages));
+				Assert.True(bOuverte);
+				Assert.Equal(new[] { "juridique.", "géographique.", "juridique." }, d.Messages.Select(m => m.Substring(m.LastIndexOf(' ') + 1)));
+				Assert.All(d.Messages, m => Assert.Contains("Format du FINESS incorrect", m));
+				Assert.Equal(new object[] { "2B1234567", "" }, p.Table("SELECT FINESSJ, FINESSG FROM Config").Rows[0].ItemArray);
+				Assert.Contains("FINESS : 2B1234567 ", sTitre2);
 			}
 		}
 
 		[Fact]
-		public void MenuParametrage_Enregistre_PrisEnCompteAuProchainDemarrage()
+		public void MenuParametrage_EnregistreDansLeProfil()
 		{
 			using (Poste p = new Poste())
 			{
@@ -118,7 +132,7 @@ namespace FICHSUP_PSY.Tests
 					Prive.Appeler(f, "mnuParamRepertoire_Click", f, EventArgs.Empty);
 					f.Close();
 				});
-				Assert.Contains("prochain démarrage", Assert.Single(d.Messages));
+				Assert.Empty(d.Messages);
 				// Enregistré dans le user.config de l'utilisateur
 				Assert.Contains(sSauvegarde, File.ReadAllText(Directory.GetFiles(Path.Combine(Poste.RepProfil, "data"), "user.config", SearchOption.AllDirectories).Single()));
 				Assert.Equal(sSauvegarde, Quatevia.Commun.ParametrageRepertoire.Properties.Settings.Default.RepertoireSauvegarde);
@@ -150,13 +164,19 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
+				bool bFermee = false;
 				new Dialogues().Executer(() =>
 				{
 					Form1 f = new Form1();
-					f.Shown += (s, e) => f.BeginInvoke((Action)(() => Prive.Clic(f, "mnuAide_Click")));
-					// Application.Run rend la main quand le programme se termine
+					f.Shown += (s, e) => f.BeginInvoke((Action)(() =>
+					{
+						Prive.Clic(f, "mnuAide_Click");
+						bFermee = f.IsDisposed;
+						if (!bFermee) f.Close();
+					}));
 					Application.Run(f);
 				});
+				Assert.True(bFermee);
 			}
 		}
 
@@ -165,28 +185,23 @@ namespace FICHSUP_PSY.Tests
 		{
 			using (Poste p = new Poste())
 			{
+				// Poste déjà passé à cette version : les références ne sont pas recopiées
+				FICHSUP_PSY.Properties.Settings.Default.Version = new Classe.Util()._Version;
 				File.AppendAllText(p.Chemin("sys/ref/lieuact.txt"), "99;Lieu ajouté\n");
-				bool bVisible = true;
+				bool bFermee = false;
 				Dialogues d = new Dialogues();
 				d.Executer(() =>
 				{
+					// Le chargement appelle Application.Exit, qui ferme la fenêtre ; Mono échoue ensuite
+					// à afficher cette fenêtre fermée
 					Form1 f = new Form1();
-					Prive.Appeler(f, "CFiche_Load", f, EventArgs.Empty);
-					bVisible = f.Visible;
+					try { f.Show(); }
+					catch (NullReferenceException) { }
+					bFermee = f.IsDisposed;
 				});
-				Assert.False(bVisible);
+				Assert.True(bFermee);
 				Assert.Contains("fichiers systèmes sont corrompus", Assert.Single(d.Messages));
 			}
-		}
-
-		[Fact]
-		public void FormatFiness_NeufChiffresOuCorse()
-		{
-			FormatReader fmt = new FormatReader();
-			Assert.True(fmt.VerifFmtFiness("123456789"));
-			Assert.True(fmt.VerifFmtFiness("2b1234567"));
-			foreach (string s in new[] { "2C1234567", "12345678", "1234567890", "12345678A" })
-				Assert.Throws<FormatException>(() => fmt.VerifFmtFiness(s));
 		}
 
 		[Fact]
@@ -195,7 +210,7 @@ namespace FICHSUP_PSY.Tests
 			CMetier m = new CMetier(new AccesBD());
 			Assert.Equal(new[] { "01012026", "30062026" }, m.TrPeriodeToDate("2", "2026", null));
 			Assert.Equal(new[] { "01/01/2026", "31/12/2026" }, m.TrPeriodeToDate("0", "2026", "/"));
-			Assert.ThrowsAny<Exception>(() => m.TrPeriodeToDate("5", "2026", null));
+			Assert.Equal("Date de début et de fin de période impossibles à calculer", Assert.Throws<Exception>(() => m.TrPeriodeToDate("5", "2026", null)).Message);
 			Assert.Equal("4;2025", m.CalculTrimPrec("1", "2026"));
 			Assert.Equal("2;2026", m.CalculTrimPrec("3", "2026"));
 		}

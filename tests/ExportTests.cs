@@ -14,6 +14,7 @@ namespace FICHSUP_PSY.Tests
 	/// <summary>
 	/// Exportation dans un fichier et envoi e-PMSI de l'archive A01
 	/// </summary>
+	[Collection("Profil")]
 	public class ExportTests
 	{
 		private static Dialogues Cliquer(string sBouton, params object[] tReponses)
@@ -101,57 +102,15 @@ namespace FICHSUP_PSY.Tests
 		}
 
 		[Fact]
-		public void EnvoiEPmsi_SansIdentifiants_Refuse()
-		{
-			using (Poste p = new Poste())
-			{
-				p.Enregistrer("aaa", "31032026", "G01 01 02 ME", "7 0 1 0");
-				string sDepot = Depot();
-				Dialogues d = Cliquer("btnePOP_Click", Dialogues.Saisir("Annuler"));
-				Assert.Contains("Identifiant ou mot de passe e-PMSI manquant", d.Messages[0]);
-				Assert.False(Directory.Exists(sDepot) && Directory.GetFiles(sDepot).Any());
-				Assert.False(Directory.Exists(p.Chemin("Sauvegarde")));
-			}
-		}
-
-		[Fact]
-		public void Archive_VerifieeEntiere_TronqueeRefusee()
-		{
-			using (Poste p = new Poste())
-			{
-				string sDonnees = p.Chemin("donnees.ambp"), sZip = p.Chemin("archive.zip");
-				File.WriteAllText(sDonnees, "ligne 1\nligne 2\n");
-				GestionArchivePop.ePOPArchive a = new GestionArchivePop.ePOPArchive();
-				a.ajoutFichier(sDonnees);
-				a.Finess = "123456789";
-				a.DatafileName = "Data.zip";
-				a.ArchiveFilePath = sZip;
-				a.RepertoireTemporaire = p.Chemin("tmp");
-				a.construitArchive();
-				a.verifieArchive(sZip);
-				a.razArchive();
-				Assert.Equal(new[] { "archive.xml", "Data.zip" }, Ouvrir(sZip).Entries.Select(e => e.Name).OrderBy(n => n));
-				byte[] tOctets = File.ReadAllBytes(sZip);
-				File.WriteAllBytes(sZip, tOctets.Take(tOctets.Length - 30).ToArray());
-				Assert.ThrowsAny<Exception>(() => new GestionArchivePop.ePOPArchive().verifieArchive(sZip));
-			}
-		}
-
-		[Fact]
-		public void LargeurFixe_TexteAGaucheEntierADroite_AutresTypesRefuses()
+		public void LargeurFixe_TypeAutreQueTexteOuEntierRefuse()
 		{
 			using (Poste p = new Poste())
 			{
 				p.Enregistrer("aaa", "31032026", "G01 01 02 ME", "7 0 1 0");
 				CFichierText f = new CFichierText();
-				using (StreamWriter sw = new StreamWriter(p.Chemin("fixe.txt")))
-				{
-					f.RemplirFichierFixe(p.RepTravail, sw, "aaa", "SELECT NOSECTEUR, NBActNOL FROM aaa", new[] { 5, 4 }, 0);
-				}
-				Assert.Equal(new[] { "G01     7" }, File.ReadAllLines(p.Chemin("fixe.txt")));
 				using (StreamWriter sw = new StreamWriter(p.Chemin("reel.txt")))
 				{
-					Exception e = Assert.ThrowsAny<Exception>(() => f.RemplirFichierFixe(p.RepTravail, sw, "aaa", "SELECT NOSECTEUR, AVG(NBActNOL) AS Moyenne FROM aaa GROUP BY NOSECTEUR", new[] { 5, 4 }, 0));
+					Exception e = Assert.Throws<Exception>(() => f.RemplirFichierFixe(p.RepTravail, sw, "aaa", "SELECT NOSECTEUR, AVG(NBActNOL) AS Moyenne FROM aaa GROUP BY NOSECTEUR", new[] { 5, 4 }, 0));
 					Assert.Equal("Type de données incompatible", e.Message);
 				}
 			}

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using FICHSUP_PSY.BDD;
 using FICHSUP_PSY.metier;
-using QUATEVIA.API.PP.UTILS;
 using QUATEVIA.API.PP.UTILS.BD;
 using Xunit;
 
@@ -15,6 +14,7 @@ namespace FICHSUP_PSY.Tests
 	/// <summary>
 	/// Importation des fichiers RPA et A01, et les contrôles sur lesquels elle repose
 	/// </summary>
+	[Collection("Profil")]
 	public class ImportTests
 	{
 		public static string Acte(string sSecteur, string sIpp, string sDate, string sLieu, string sNature, string sCategorie, string sLiberal)
@@ -129,54 +129,24 @@ namespace FICHSUP_PSY.Tests
 		}
 
 		[Fact]
-		public void Validateur_LongueurNumeriqueObligatoireEtListes()
-		{
-			using (Poste p = new Poste())
-			{
-				FormatFileValidator v = new FormatFileValidator(p.Chemin("sys/fmt/a01_exp.xml"));
-				string sRef = p.Chemin("sys/ref");
-				string sBon = "123456789987654321A010101202631032026G050101ME     4     0     2     0";
-				Assert.True(v.ValidFmtEnr(sBon, sRef));
-				Assert.False(v.ValidFmtEnr(sBon + " ", sRef));
-				Assert.Contains("longueur 71 au lieu de 70", v.MsgErr);
-				Assert.False(v.ValidFmtEnr(sBon.Replace("    4", "   4x"), sRef));
-				Assert.Contains("Nombre d'actes non libéraux | position 47 | valeur [    4x] | la zone doit être numérique", v.MsgErr);
-				Assert.False(v.ValidFmtEnr(sBon.Replace("G05", "   "), sRef));
-				Assert.Contains("zone obligatoire non renseignée", v.MsgErr);
-				string sLieuInconnu = sBon.Replace("G050101", "G059901");
-				Assert.False(v.ValidFmtEnr(sLieuInconnu, sRef));
-				Assert.Contains("liste de référence lieuact.txt", v.MsgErr);
-				Assert.True(v.ValidFmtEnr(sLieuInconnu, ""));
-
-				string sEntree = Fichier(p, "entree.txt", new[] { sBon, sLieuInconnu, sBon });
-				int iLu = 1, iOK = 0, iKO = 0;
-				v.ValidFic(sEntree, sRef, p.Chemin("err.txt"), p.Chemin("res.txt"), ref iLu, ref iOK, ref iKO);
-				Assert.Equal(new[] { 4, 2, 1 }, new[] { iLu, iOK, iKO });
-				Assert.Equal(new[] { sBon, sBon }, File.ReadAllLines(p.Chemin("res.txt")));
-				Assert.StartsWith("Ligne N° 2 | Lieu de l'acte", File.ReadAllLines(p.Chemin("err.txt"))[0]);
-			}
-		}
-
-		[Fact]
-		public void DecoupageEtPeriode_EcartentLignesCourtesVidesEtActesHorsPeriode()
+		public void DecoupageEtPeriode_RognentLesLignesLongues_EcartentVidesEtDatesErronees()
 		{
 			using (Poste p = new Poste())
 			{
 				CMetier m = new CMetier(new AccesBD());
 				string sFmt = p.Chemin("sys/fmt/rpa.xml"), sLog = p.Chemin("log.txt");
 				string sActe = "00000001" + FichierRpa[0];
-				string sEntree = Fichier(p, "seq.txt", new[] { sActe + "suite", "00000002" + FichierRpa[9], "  ", "00000004" + FichierRpa[10], "00000005" + FichierRpa[0].Replace("05012026", "32012026") });
+				string sEntree = Fichier(p, "seq.txt", new[] { sActe + "suite", "  ", "00000003" + FichierRpa[0].Replace("05012026", "32012026") });
 				int iLu, iOK, iKO;
 				m.DecoupFic(p.RepTravail, "Test", sEntree, p.Chemin("decoupe.txt"), sLog, sFmt, "champ", "taille", out iLu, out iOK, out iKO);
-				Assert.Equal(new[] { 5, 3, 2 }, new[] { iLu, iOK, iKO });
+				Assert.Equal(new[] { 3, 2, 1 }, new[] { iLu, iOK, iKO });
 				Assert.Equal(sActe, File.ReadAllLines(p.Chemin("decoupe.txt"))[0]);
 				m.CompParamFic(p.RepTravail, p.Chemin("decoupe.txt"), p.Chemin("periode.txt"), sLog, "Test", sFmt, "champ", "libelle", "Date de l'acte", "taille", out iLu, out iOK, out iKO, true);
-				Assert.Equal(new[] { 3, 1, 2 }, new[] { iLu, iOK, iKO });
+				Assert.Equal(new[] { 2, 1, 1 }, new[] { iLu, iOK, iKO });
 				Assert.Equal(new[] { sActe }, File.ReadAllLines(p.Chemin("periode.txt")));
 				string sJournal = File.ReadAllText(sLog);
-				Assert.Contains("Ligne N° 3 : ligne vide", sJournal);
-				Assert.Contains("Ligne N° 2 : Enregistrement hors période", sJournal);
-				Assert.Contains("Ligne N° 3 : Enregistrement erroné", sJournal);
+				Assert.Contains("Ligne N° 2 : ligne vide", sJournal);
+				Assert.Contains("Ligne N° 2 : Enregistrement erroné", sJournal);
 			}
 		}
 

@@ -18,6 +18,41 @@ using Xunit;
 namespace FICHSUP_PSY.Tests
 {
 	/// <summary>
+	/// Tous les tests partagent le profil isolé, préparé avant le premier et effacé après le dernier
+	/// </summary>
+	[CollectionDefinition("Profil")]
+	public class CollectionProfil : ICollectionFixture<Profil>
+	{
+	}
+
+	public class Profil : IDisposable
+	{
+		[DllImport("__Internal")]
+		private static extern int mono_runtime_set_main_args(int argc, string[] argv);
+
+		public Profil()
+		{
+			// Le programme se situe par Application.ExecutablePath (premier argument de la ligne de
+			// commande sous Mono) : il se voit lancé depuis sa copie à côté des tests, avec son sys
+			mono_runtime_set_main_args(1, new[] { Path.Combine(Poste.RepApplication, "FICHSUP-PSY.exe") });
+			// Paramétrage utilisateur et xdg-open isolés du profil réel
+			string sBin = Path.Combine(Poste.RepProfil, "bin");
+			Directory.CreateDirectory(sBin);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Poste.RepProfil, "data"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Poste.RepProfil, "config"));
+			string sScript = Path.Combine(sBin, "xdg-open");
+			File.WriteAllText(sScript, "#!/bin/sh\necho \"$1\" >> '" + Poste.JournalXdg + "'\n");
+			Process.Start("chmod", "+x " + sScript).WaitForExit();
+			Environment.SetEnvironmentVariable("PATH", sBin + ":" + Environment.GetEnvironmentVariable("PATH"));
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(Poste.RepProfil, true);
+		}
+	}
+
+	/// <summary>
 	/// Poste de test : un répertoire de travail neuf (copie de l'arborescence sys livrée), le
 	/// paramétrage de l'utilisateur pointé dessus et un xdg-open factice qui note les documents ouverts.
 	/// </summary>
@@ -27,24 +62,6 @@ namespace FICHSUP_PSY.Tests
 		public static readonly string RepProfil = Path.Combine(Path.GetTempPath(), "fichsup-tests-" + Process.GetCurrentProcess().Id);
 		public static readonly string JournalXdg = Path.Combine(RepProfil, "xdg-open.log");
 		public string RepTravail;
-
-		[DllImport("__Internal")]
-		private static extern int mono_runtime_set_main_args(int argc, string[] argv);
-
-		static Poste()
-		{
-			// Le programme se situe par Application.ExecutablePath (premier argument de la ligne de
-			// commande sous Mono) : il se voit lancé depuis sa copie à côté des tests, avec son sys
-			mono_runtime_set_main_args(1, new[] { Path.Combine(RepApplication, "FICHSUP-PSY.exe") });
-			// Paramétrage utilisateur et xdg-open isolés du profil réel
-			Directory.CreateDirectory(Path.Combine(RepProfil, "bin"));
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(RepProfil, "data"));
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(RepProfil, "config"));
-			string sScript = Path.Combine(RepProfil, "bin", "xdg-open");
-			File.WriteAllText(sScript, "#!/bin/sh\necho \"$1\" >> '" + JournalXdg + "'\n");
-			Process.Start("chmod", "+x " + sScript).WaitForExit();
-			Environment.SetEnvironmentVariable("PATH", Path.Combine(RepProfil, "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
-		}
 
 		public Poste(string sFinessJ = "123456789", string sFinessG = "987654321", string sPeriode = "1", string sAnnee = "2026")
 		{
@@ -111,6 +128,8 @@ namespace FICHSUP_PSY.Tests
 		private readonly HashSet<Form> traitees = new HashSet<Form>();
 		// Fenêtres dont un clic posté n'est pas encore joué : elles ne sont pas resservies
 		private static readonly HashSet<Form> attente = new HashSet<Form>();
+		// Échec d'une réponse ou d'un clic posté : le test s'arrête aussitôt
+		private static Exception erreurReponse;
 
 		public Dialogues(params object[] tReponses)
 		{
@@ -122,23 +141,34 @@ namespace FICHSUP_PSY.Tests
 		public void Executer(Action action)
 		{
 			Exception erreur = null;
+			erreurReponse = null;
 			Thread fil = new Thread(() =>
 			{
 				System.Windows.Forms.Timer minuterie = new System.Windows.Forms.Timer();
 				minuterie.Interval = 50;
-				minuterie.Tick += (s, e) => Repondre();
+				minuterie.Tick += (s, e) =>
+				{
+					try { Repondre(); }
+					catch (Exception ex) { minuterie.Stop(); erreurReponse = ex; }
+				};
 				minuterie.Start();
 				try { action(); }
 				catch (Exception ex) { erreur = ex; }
 				finally { minuterie.Stop(); }
 			});
+			// Un fil resté bloqué ne retient pas l'hôte des tests
+			fil.IsBackground = true;
 			fil.SetApartmentState(ApartmentState.STA);
 			fil.Start();
-			if (!fil.Join(120000))
+			Stopwatch chrono = Stopwatch.StartNew();
+			while (!fil.Join(50))
 			{
-				string sFenetres = string.Join(" / ", Application.OpenForms.Cast<Form>().Select(x => x.GetType().Name + " " + x.Text));
+				if (erreurReponse == null && chrono.ElapsedMilliseconds < 20000) continue;
+				string sFenetres = string.Join(" / ", Application.OpenForms.Cast<Form>().Where(x => x.Visible).Select(x => x.GetType().Name + " " + x.Text));
 				fil.Abort();
-				throw new TimeoutException("Fenêtre sans réponse (" + sFenetres + ") ; messages : " + string.Join(" / ", Messages));
+				string sMessage = "(" + sFenetres + ") ; messages : " + string.Join(" / ", Messages);
+				if (erreurReponse != null) throw new Exception("Réponse impossible " + sMessage, erreurReponse);
+				throw new TimeoutException("Fenêtre sans réponse " + sMessage);
 			}
 			if (erreur != null) throw new Exception("Action en échec ; messages : " + string.Join(" / ", Messages), erreur);
 		}
@@ -168,7 +198,7 @@ namespace FICHSUP_PSY.Tests
 				}
 				controles.OfType<Button>().First(b => sReponse == "Cancel" ? b.Text == "Cancel" : b.Text == "Open" || b.Text == "Save").PerformClick();
 			}
-			else if (!attente.Contains(f) && reponses.Count > 0)
+			else if (!attente.Contains(f))
 			{
 				((Action<Form>)reponses.Dequeue())(f);
 			}
@@ -205,7 +235,12 @@ namespace FICHSUP_PSY.Tests
 		public static void Poster(Form f, Action action)
 		{
 			attente.Add(f);
-			f.BeginInvoke((Action)(() => { try { action(); } finally { attente.Remove(f); } }));
+			f.BeginInvoke((Action)(() =>
+			{
+				try { action(); }
+				catch (Exception ex) { erreurReponse = ex; }
+				finally { attente.Remove(f); }
+			}));
 		}
 
 		/// <summary>

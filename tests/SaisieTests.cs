@@ -11,6 +11,7 @@ namespace FICHSUP_PSY.Tests
 	/// <summary>
 	/// Saisie des enregistrements A01 : liste, ajout, mise à jour, suppression, report et refus
 	/// </summary>
+	[Collection("Profil")]
 	public class SaisieTests
 	{
 		/// <summary>
