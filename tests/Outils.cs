@@ -130,6 +130,8 @@ namespace FICHSUP_PSY.Tests
 		private static readonly HashSet<Form> attente = new HashSet<Form>();
 		// Échec d'une réponse ou d'un clic posté : le test s'arrête aussitôt
 		private static Exception erreurReponse;
+		// Test en échec : les fenêtres de l'action sont refermées pour qu'elle se termine
+		private static bool bFermer;
 
 		public Dialogues(params object[] tReponses)
 		{
@@ -142,6 +144,7 @@ namespace FICHSUP_PSY.Tests
 		{
 			Exception erreur = null;
 			erreurReponse = null;
+			bFermer = false;
 			Thread fil = new Thread(() =>
 			{
 				System.Windows.Forms.Timer minuterie = new System.Windows.Forms.Timer();
@@ -149,7 +152,7 @@ namespace FICHSUP_PSY.Tests
 				minuterie.Tick += (s, e) =>
 				{
 					try { Repondre(); }
-					catch (Exception ex) { minuterie.Stop(); erreurReponse = ex; }
+					catch (Exception ex) { erreurReponse = erreurReponse ?? ex; }
 				};
 				minuterie.Start();
 				try { action(); }
@@ -165,7 +168,8 @@ namespace FICHSUP_PSY.Tests
 			{
 				if (erreurReponse == null && chrono.ElapsedMilliseconds < 20000) continue;
 				string sFenetres = string.Join(" / ", Application.OpenForms.Cast<Form>().Where(x => x.Visible).Select(x => x.GetType().Name + " " + x.Text));
-				fil.Abort();
+				bFermer = true;
+				if (!fil.Join(2000)) fil.Abort();
 				string sMessage = "(" + sFenetres + ") ; messages : " + string.Join(" / ", Messages);
 				if (erreurReponse != null) throw new Exception("Réponse impossible " + sMessage, erreurReponse);
 				throw new TimeoutException("Fenêtre sans réponse " + sMessage);
@@ -178,7 +182,8 @@ namespace FICHSUP_PSY.Tests
 			// Un dialogue de fichier garde sa fenêtre d'un affichage à l'autre
 			traitees.RemoveWhere(x => !x.Visible);
 			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible && !x.InvokeRequired);
-			if (f == null || traitees.Contains(f)) return;
+			if (f != null && bFermer) f.Close();
+			if (f == null || bFermer || traitees.Contains(f)) return;
 			List<Control> controles = Tous(f).ToList();
 			if (f.GetType().Name == "MessageBoxForm")
 			{
@@ -238,7 +243,7 @@ namespace FICHSUP_PSY.Tests
 			f.BeginInvoke((Action)(() =>
 			{
 				try { action(); }
-				catch (Exception ex) { erreurReponse = ex; }
+				catch (Exception ex) { erreurReponse = erreurReponse ?? ex; }
 				finally { attente.Remove(f); }
 			}));
 		}
