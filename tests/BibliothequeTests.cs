@@ -17,7 +17,7 @@ namespace FICHSUP_PSY.Tests
 	[Collection("Profil")]
 	public class BibliothequeTests
 	{
-		private const string XmlImbrique = "<racine version=\"1\"><table id=\"a\"><champ>1</champ><autre>2</autre></table><table id=\"b\"><champ>3</champ><autre>4</autre></table></racine>";
+		private const string XmlImbrique = "<racine version=\"1\"><table id=\"a\"><champ>1</champ><vide/><vide/><autre>2</autre></table><table id=\"b\"><champ>3</champ><autre>4</autre></table><suite>5</suite></racine>";
 
 		[Fact]
 		public void FichierTexte_OuvrirLireFermer()
@@ -86,11 +86,11 @@ namespace FICHSUP_PSY.Tests
 				Assert.True(x.PathFicIsXml(p.Chemin("sys/ref/fichiers.xml")));
 				Assert.False(x.PathFicIsXml(p.Chemin("sys/ref/lieuact.txt")));
 				Assert.False(x.FicIsXml("pas un lecteur"));
-				Assert.NotNull(new CFichierXml("fichiers.xml", p.Chemin("sys/ref")).XTR);
+				Assert.True(new CFichierXml("fichiers.xml", p.Chemin("sys/ref")).XTR.Read());
 
 				File.WriteAllText(p.Chemin("imbrique.xml"), XmlImbrique);
-				CFichierXml[] tElem = new CFichierXml().DecrypteurXml(p.Chemin("imbrique.xml"), 4);
-				Assert.Equal(new[] { "racine::Base0:version", "table:racine:Table1:id", "champ:table:Champ2:", "autre:table:Champ2:" },
+				CFichierXml[] tElem = new CFichierXml().DecrypteurXml(p.Chemin("imbrique.xml"), 6);
+				Assert.Equal(new[] { "racine::Base0:version", "table:racine:Table1:id", "champ:table:Champ2:", "vide:::", "autre:table:Champ2:", "suite:racine:Champ1:" },
 					tElem.Select(el => el.NomElem + ":" + el.Conteneur + ":" + el.Type + ":" + el.Attributs));
 			}
 		}
@@ -127,8 +127,8 @@ namespace FICHSUP_PSY.Tests
 				Assert.Equal("a01.xml", new Traitement().RechAttributs(tLibelles[1]).FichierDescription);
 
 				File.WriteAllText(p.Chemin("imbrique.xml"), XmlImbrique);
-				DecryptXml[] tElem = new DecryptXml().DecrypteurXml(p.Chemin("imbrique.xml"), 4);
-				Assert.Equal(new[] { "racine:", "table:racine", "champ:table", "autre:table" }, tElem.Select(el => el.Nom + ":" + el.Conteneur));
+				DecryptXml[] tElem = new DecryptXml().DecrypteurXml(p.Chemin("imbrique.xml"), 6);
+				Assert.Equal(new[] { "racine:", "table:racine", "champ:table", "vide:", "autre:table", "suite:racine" }, tElem.Select(el => el.Nom + ":" + el.Conteneur));
 			}
 		}
 

@@ -41,9 +41,9 @@ namespace FICHSUP.Fichiers
         {
             if (Exist(this.RepNom))
             {
-                // FileMode.Open requires the file to exist. The reader uses the system default
-                // code page.
-                FileStream sBD = new FileStream(this.RepNom, FileMode.Open);
+                // FileMode.Open requires the file to exist; it is opened for reading only. The
+                // reader uses the system default code page.
+                FileStream sBD = new FileStream(this.RepNom, FileMode.Open, FileAccess.Read);
                 _sr = new StreamReader(sBD, System.Text.Encoding.Default);
             }
             else { throw new Exception("Impossible d'ouvrir le fichier " + RepNom); }
@@ -250,15 +250,21 @@ namespace FICHSUP.Fichiers
             string strligne = "";
             string strInput;
 
-            while ((strInput = srIn.ReadLine()) != null)
+            try
             {
-                // Characters at indexes 16 and 17 are replaced with "00" and the rest of the line
-                // is kept. Any line shorter than 18 characters throws ArgumentOutOfRangeException.
-                strligne = strInput.Substring(0, 16) + "00" + strInput.Substring(18, strInput.Length - 18);
-                sw.WriteLine(strligne);
+                while ((strInput = srIn.ReadLine()) != null)
+                {
+                    // Characters at indexes 16 and 17 are replaced with "00" and the rest of the line
+                    // is kept. Any line shorter than 18 characters throws ArgumentOutOfRangeException.
+                    strligne = strInput.Substring(0, 16) + "00" + strInput.Substring(18, strInput.Length - 18);
+                    sw.WriteLine(strligne);
+                }
             }
-            srIn.Close();
-            sw.Close();
+            finally
+            {
+                srIn.Close();
+                sw.Close();
+            }
         }//fin RemplaceMoisFichier
         #endregion fonctionsUtilisees
 

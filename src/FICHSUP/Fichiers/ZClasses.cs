@@ -100,7 +100,7 @@ namespace FICHSUP.Fichiers
             }
             finally
             {
-                xmlLecteur.Close();
+                Fermer();
             }
         }
 
@@ -228,13 +228,16 @@ namespace FICHSUP.Fichiers
                                     // repeat of a sibling record, so it and its contents are
                                     // skipped until its end tag; only the first occurrence of each
                                     // repeated structure is mapped.
+                                    // A repeated empty element (<a/>) has no end tag and is
+                                    // simply passed over.
                                     if (xtr.Name == dernierFerme)
                                         {
-                                            ignorer = true;
+                                            ignorer = !xtr.IsEmptyElement;
                                             elemRepete = dernierFerme;
                                         }
                                     else
                                     {
+                                        bool vide = xtr.IsEmptyElement;
                                         tabElem[compteur] = new CFichierXml();
                                         tabElem[compteur].Index = niveau;
                                         tabElem[compteur].NomElem = xtr.Name;
@@ -258,6 +261,12 @@ namespace FICHSUP.Fichiers
                                             tabElem[compteur].Conteneur = "";
                                         }
                                         niveau++;
+                                        // An empty element (<a/>) gets no end tag: it is closed here.
+                                        if (vide)
+                                        {
+                                            dernierFerme = tabElem[compteur].NomElem;
+                                            niveau--;
+                                        }
                                         compteur++;
                                     }
                                 }
@@ -309,14 +318,16 @@ namespace FICHSUP.Fichiers
                             {
                                 // Leaving skip mode on the end tag matching the repeated name ends
                                 // the skipped block; a nested child with that same name would end
-                                // it early.
-                                if (elemRepete == xtr.Name)
-                                    ignorer = false;
-                                // niveau is lowered even for end tags inside a skipped block,
-                                // while their start tags did not raise it, so the level count must
-                                // stay balanced for skipped blocks to be mapped correctly.
+                                // it early. End tags inside a skipped block leave niveau alone,
+                                // since their start tags did not raise it.
+                                if (ignorer)
+                                {
+                                    if (elemRepete == xtr.Name)
+                                        ignorer = false;
+                                }
+                                else
+                                    niveau--;
                                 dernierFerme = xtr.Name;
-                                niveau--;
                             }
                             break;
                         case System.Xml.XmlNodeType.Attribute:
@@ -341,10 +352,11 @@ namespace FICHSUP.Fichiers
         {
             get
             {
-                // FicIsXml closes the reader, so the reader returned here is already closed and
-                // has moved past its first node.
+                // FicIsXml closes the reader, so it is opened again at the start of the file
+                // before being returned.
                 if (FicIsXml(xmlLecteur))
                 {
+                    Ouvrir();
                     return xmlLecteur;
                 }
                 throw new System.NullReferenceException("Aucune donnée n'a pu être récupérée du fichier Xml");
