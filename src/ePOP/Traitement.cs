@@ -136,6 +136,7 @@ namespace ePOP
                     }                    
                 }                
             }
+            reader.Close();
             #endregion
 
             return mfich;
@@ -479,14 +480,16 @@ namespace ePOP
                                 // An element that opens with the same name as the element just
                                 // closed is a repeat: it and its content are skipped until its own
                                 // end tag. As a result, <a><b>1</b><b>2</b></a> records a and b
-                                // once each.
+                                // once each. A repeated empty element (<b/>) has no end tag and is
+                                // simply passed over.
                                 if (reader.Name == ns)
                                 {
-                                    auto = true;
+                                    auto = !reader.IsEmptyElement;
                                     nse = ns;
                                 }
                                 else
                                 {
+                                    bool vide = reader.IsEmptyElement;
                                     ttbRef[J] = new DecryptXml();
                                     ttbRef[J].Index = I;
                                     ttbRef[J].Nom = reader.Name;
@@ -508,6 +511,12 @@ namespace ePOP
                                     }
 
                                     I++;
+                                    // An empty element (<b/>) gets no end tag: it is closed here.
+                                    if (vide)
+                                    {
+                                        ns = ttbRef[J].Nom;
+                                        I--;
+                                    }
                                     J++;
                                 }
                             }
@@ -549,11 +558,16 @@ namespace ePOP
                         case XmlNodeType.EndElement:
                             if (reader.Name != "")
                             {
-                                if (nse == reader.Name) auto = false;
+                                // End tags inside a skipped repeat leave the depth alone, since
+                                // their start tags did not raise it.
+                                if (auto)
+                                {
+                                    if (nse == reader.Name) auto = false;
+                                }
+                                else I--;
                                 // The name is kept so the next opening element can be recognised
                                 // as a repeat.
                                 ns = reader.Name;
-                                I--;
                             }
                             break;
                         case XmlNodeType.Attribute:
