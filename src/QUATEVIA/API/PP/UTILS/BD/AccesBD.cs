@@ -171,7 +171,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
                     break;
 
                 case 2:	//sql
-                    sRequete = "SELECT * INTO " + sNomTable + " FROM OPENROWSET('Microsoft.Jet.OLEDB.4.0','Text;Database=" + info.DirectoryName + ";','SELECT * FROM " + sNomFichier + "')";
+                    sRequete = "SELECT * INTO " + sNomTable + " FROM OPENROWSET('Microsoft.Jet.OLEDB.4.0','Text;Database=" + info.DirectoryName + ";','SELECT * FROM " + info.Name + "')";
 
                     break;
 
