@@ -147,6 +147,10 @@ namespace FICHSUP_PSY.Tests
 				fmt.CreationFmtBdd(p.RepTravail, new[] { "rpa" }, new[] { p.Chemin("sys/fmt/rpa.xml") }, new[] { "champ" });
 				string sFmt = p.Chemin("sys/bdfmt/rpa.fmt");
 				Assert.Equal(new[] { "NOBS;0;8;Integer", "FINESSJUR;8;9;Char" }, File.ReadLines(sFmt).Take(2));
+				// Largeur non numérique : pas de fichier de format tronqué gardé pour la suite
+				File.WriteAllText(p.Chemin("largeur.xml"), File.ReadAllText(p.Chemin("sys/fmt/rpa.xml")).Replace("<taille>9</taille>", "<taille>9x</taille>"));
+				Assert.Throws<Exception>(() => fmt.CreationFmtBdd(p.RepTravail, new[] { "largeur" }, new[] { p.Chemin("largeur.xml") }, new[] { "champ" }));
+				Assert.False(File.Exists(p.Chemin("sys/bdfmt/largeur.fmt")));
 
 				string sDonnees = ImportTests.Fichier(p, "actes.txt", new[] { "00000001" + ImportTests.FichierRpa[0] });
 				Directory.CreateDirectory(p.Chemin("sys/bdwks"));
@@ -154,7 +158,10 @@ namespace FICHSUP_PSY.Tests
 				Assert.Contains("col5=IPP Char Width 10", File.ReadAllLines(p.Chemin("sys/bdwks/schema.ini")));
 				Assert.Contains("Format=Delimited(;)", File.ReadAllLines(p.Chemin("sys/bdwks/schema.ini")));
 
-				new DatabaseOperations(new AccesBD()).ImportFileToBase(p.RepTravail, "", new[] { "TmpFmt" }, new[] { sDonnees }, new[] { sFmt }, new[] { "champ" }, p.Chemin("sys/bdwks"), null);
+				// Fichiers lus sans droit d'écriture : ici tenus ouverts en lecture seule ailleurs
+				using (File.Open(sDonnees, FileMode.Open, FileAccess.Read, FileShare.Read))
+				using (File.Open(sFmt, FileMode.Open, FileAccess.Read, FileShare.Read))
+					new DatabaseOperations(new AccesBD()).ImportFileToBase(p.RepTravail, "", new[] { "TmpFmt" }, new[] { sDonnees }, new[] { sFmt }, new[] { "champ" }, p.Chemin("sys/bdwks"), null);
 				Assert.Equal(new object[] { 1, "P001", "ME" }, p.Table("SELECT NOBS, IPP, CATPROFINT FROM TmpFmt").Rows[0].ItemArray);
 			}
 		}

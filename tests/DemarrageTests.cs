@@ -205,6 +205,22 @@ namespace FICHSUP_PSY.Tests
 		}
 
 		[Fact]
+		public void NouvelleVersion_ReferencesRecopiees_DossierAbsentCree()
+		{
+			using (Poste p = new Poste())
+			{
+				FICHSUP_PSY.Properties.Settings.Default.Version = "0.9";
+				Directory.Delete(p.Chemin("sys/doc"), true);
+				File.AppendAllText(p.Chemin("sys/ref/lieuact.txt"), "99;Lieu ajouté\n");
+				Dialogues d = new Dialogues();
+				d.Executer(() => Demarrer().Close());
+				Assert.Empty(d.Messages);
+				Assert.True(File.Exists(p.Chemin("sys/doc/manuel.html")));
+				Assert.Equal(new Classe.Util()._Version, FICHSUP_PSY.Properties.Settings.Default.Version);
+			}
+		}
+
+		[Fact]
 		public void Periodes_CumuleesDepuisJanvier_PrecedenteRevientSurLAnneeAvant()
 		{
 			CMetier m = new CMetier(new AccesBD());
@@ -213,6 +229,7 @@ namespace FICHSUP_PSY.Tests
 			Assert.Equal("Date de début et de fin de période impossibles à calculer", Assert.Throws<Exception>(() => m.TrPeriodeToDate("5", "2026", null)).Message);
 			Assert.Equal("4;2025", m.CalculTrimPrec("1", "2026"));
 			Assert.Equal("2;2026", m.CalculTrimPrec("3", "2026"));
+			Assert.True(m.ValidDate("01012026", "31032026", "150226"));
 		}
 	}
 }

@@ -91,14 +91,17 @@ namespace FICHSUP_PSY.Tests
 		}
 
 		[Fact]
-		public void Ouverture_ReporteLaPeriodePrecedente()
+		public void Ouverture_ReporteLaPeriodePrecedente_SurOui()
 		{
 			using (Poste p = new Poste(sPeriode: "2"))
 			{
 				p.Enregistrer("aaa", "31032026", "G01 01 01 ME", "1 2 3 4");
 				p.Enregistrer("aaa", "31032026", "G02 02 03 ED", "1 0 1 0");
-				int iLignes = 0;
-				Dialogues d = Saisir(LireListe(dt => iLignes = dt.Rows.Count));
+				int iLignes = -1;
+				Saisir("No", LireListe(dt => iLignes = dt.Rows.Count));
+				Assert.Equal(0, iLignes);
+				Assert.Equal(2, p.LignesAaa().Count);
+				Dialogues d = Saisir("Yes", LireListe(dt => iLignes = dt.Rows.Count));
 				Assert.Equal(2, iLignes);
 				Assert.Contains("Des enregistrements du trimestre précédent ont été trouvés", d.Messages.Single());
 				DataTable dt2 = p.Table("SELECT NOBS, NOSECTEUR FROM aaa WHERE DATEFIN = '30062026' ORDER BY NOBS");

@@ -1277,9 +1277,15 @@ namespace FICHSUP_PSY
 				StreamWriter SWFicsor2 = new StreamWriter(sFicSaveSql, false);
 				TotalComptage = -1;
 				//9. Prépare les tables directement en .dat
-				fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor2, findTheseVals, sql, 
-					SizeCham, 1);
-				SWFicsor2.Close();
+				try
+				{
+					fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor2, findTheseVals, sql, 
+						SizeCham, 1);
+				}
+				finally
+				{
+					SWFicsor2.Close();
+				}
 				TotalComptage = fichier.nblig;
 
 				//	verification tailles du fixe
@@ -1543,9 +1549,15 @@ namespace FICHSUP_PSY
 					StreamWriter SWFicsor2 = new StreamWriter(sFicSaveSql, false);
 					TotalComptage = -1;
 					//9. Prépare les tables directement en .dat
-					fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor2, findTheseVals, sql, 
-						tabSizeCham, 1);
-					SWFicsor2.Close();
+					try
+					{
+						fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor2, findTheseVals, sql, 
+							tabSizeCham, 1);
+					}
+					finally
+					{
+						SWFicsor2.Close();
+					}
 					TotalComptage = fichier.nblig;
 
 					//	verification tailles du fixe

@@ -290,10 +290,10 @@ namespace FICHSUP_PSY.BDD
             if (!File.Exists(sNomFic))
                 throw new ArgumentException("Fichier introuvable", sNomFic);
 
-            FileStream oFs = new FileStream(sNomFic, FileMode.Open);
+            FileStream oFs = new FileStream(sNomFic, FileMode.Open, FileAccess.Read);
             StreamReader oStrRd = new StreamReader(oFs, Encoding.Default);
 
-            FileStream oFsRef = new FileStream(sFicFmt, FileMode.Open);
+            FileStream oFsRef = new FileStream(sFicFmt, FileMode.Open, FileAccess.Read);
             StreamReader oStrRdRef = new StreamReader(oFsRef, Encoding.Default);
 
             StreamWriter oStrWt = new StreamWriter(sPathSchema, false, Encoding.Default);
@@ -366,7 +366,7 @@ namespace FICHSUP_PSY.BDD
             if (!File.Exists(sNomFic))
                 throw new ArgumentException("Fichier introuvable", sNomFic);
 
-            FileStream oFs = new FileStream(sNomFic, FileMode.Open);
+            FileStream oFs = new FileStream(sNomFic, FileMode.Open, FileAccess.Read);
             StreamReader oStrRd = new StreamReader(oFs, Encoding.Default);
           
             DataTable dFic = moFmt.ReadXmlToDatatable(sFicFmtXml, sNomTable);
@@ -760,14 +760,20 @@ namespace FICHSUP_PSY.BDD
             if (Convert.ToInt64(dResult.Rows[0][0].ToString()) > 0)
             {
                 if (MessageBox.Show("Des enregistrements du trimestre précédent ont été trouvés, "
-                                    + "souhaitez-vous les importer dans le trimestre en cours?") == DialogResult.OK)
+                                    + "souhaitez-vous les importer dans le trimestre en cours?", "Report du trimestre précédent",
+                                    MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
                     if( ! moAcBD.doREQ_ACT("ALTER TABLE WksRep DROP COLUMN NOBS"))
                        throw new Exception ("Erreur de report du trimestre précédent.");
                 }
+                else
+                {
+                    moAcBD.doREQ_ACT("DROP TABLE WksRep");
+                    return;
+                }
             }
-            // This update and the insert below run whatever the answer to the prompt was. The
-            // carried-over rows are stamped with the current period's dates before they are
+            // This update and the insert below run when the user accepts the carry-over, or when
+            // there is nothing to carry over. The carried-over rows are stamped with the current period's dates before they are
             // appended, and get new NOBS keys since that column was dropped.
             if ( ! moAcBD.doREQ_ACT("UPDATE WksRep set DATEDEBUT = '" + EchapperQuote(sDateTrimEC[0]) + "', DATEFIN = '" + EchapperQuote(sDateTrimEC[1]) + "'"))
                 throw new Exception("Erreur de report du trimestre précédent.");

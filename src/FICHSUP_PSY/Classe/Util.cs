@@ -91,9 +91,9 @@ namespace FICHSUP_PSY.Classe
                 //Recopie du repertoire références
                 if (Directory.Exists(RepExe + "\\sys\\ref"))
                 {
-                    // Directory.Delete throws if the profile folder does not exist, and that stops
-                    // the folders after it, so each target must already exist.
-                    Directory.Delete(RepProfile + "\\sys\\ref", true);
+                    // A profile folder that does not exist yet is simply created.
+                    if (Directory.Exists(RepProfile + "\\sys\\ref"))
+                        Directory.Delete(RepProfile + "\\sys\\ref", true);
                     Directory.CreateDirectory(RepProfile + "\\sys\\ref");
 
                     Quatevia.Commun.ParametrageRepertoire.ParamRepertoire.CopierVersRepertoire(
@@ -103,7 +103,8 @@ namespace FICHSUP_PSY.Classe
                 //Recopie du repertoire format
                 if (Directory.Exists(RepExe + "\\sys\\fmt"))
                 {
-                    Directory.Delete(RepProfile + "\\sys\\fmt", true);
+                    if (Directory.Exists(RepProfile + "\\sys\\fmt"))
+                        Directory.Delete(RepProfile + "\\sys\\fmt", true);
                     Directory.CreateDirectory(RepProfile + "\\sys\\fmt");
 
                     Quatevia.Commun.ParametrageRepertoire.ParamRepertoire.CopierVersRepertoire(
@@ -113,7 +114,8 @@ namespace FICHSUP_PSY.Classe
                 //Recopie du repertoire config
                 if (Directory.Exists(RepExe + "\\sys\\cfg"))
                 {
-                    Directory.Delete(RepProfile + "\\sys\\cfg", true);
+                    if (Directory.Exists(RepProfile + "\\sys\\cfg"))
+                        Directory.Delete(RepProfile + "\\sys\\cfg", true);
                     Directory.CreateDirectory(RepProfile + "\\sys\\cfg");
 
                     Quatevia.Commun.ParametrageRepertoire.ParamRepertoire.CopierVersRepertoire(
@@ -123,7 +125,8 @@ namespace FICHSUP_PSY.Classe
                 //Recopie du repertoire doc
                 if (Directory.Exists(RepExe + "\\sys\\doc" ))
                 {
-                    Directory.Delete(RepProfile + "\\sys\\doc", true);
+                    if (Directory.Exists(RepProfile + "\\sys\\doc"))
+                        Directory.Delete(RepProfile + "\\sys\\doc", true);
                     Directory.CreateDirectory(RepProfile + "\\sys\\doc");
 
                     Quatevia.Commun.ParametrageRepertoire.ParamRepertoire.CopierVersRepertoire(

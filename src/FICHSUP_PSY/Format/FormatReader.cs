@@ -202,10 +202,10 @@ namespace FICHSUP_PSY.Format
                 throw new System.ArgumentException("Fichier introuvable", sNomFic);
             }
 
-            FileStream stread = new FileStream(sNomFic, FileMode.Open);
+            FileStream stread = new FileStream(sNomFic, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(stread, Encoding.Default);
 
-            FileStream freadFmt = new FileStream(sFicFmt, FileMode.Open);
+            FileStream freadFmt = new FileStream(sFicFmt, FileMode.Open, FileAccess.Read);
             StreamReader srfmt = new StreamReader(freadFmt, Encoding.Default);
 
             // false overwrites any existing schema file. Encoding.Default matches the
@@ -354,20 +354,30 @@ namespace FICHSUP_PSY.Format
                         // Example: widths 9, 4, 2 give positions 0, 9, 13.
                         int iPos = 0;
 
-                        foreach(DataRow dRw in dtF.Rows)
-                        {                            
+                        try
+                        {
+                            foreach(DataRow dRw in dtF.Rows)
+                            {                            
                                                         
-                            // The line layout "libdd;position;taille;type" is the one SchemaIni
-                            // splits on ';'.
-                            stwriteFmt.WriteLine(
-                                    dRw["libdd"].ToString() + ";" 
-                                    + iPos + ";" + dRw["taille"].ToString() 
-                                    + ";" +  dRw["type"].ToString());
+                                // The line layout "libdd;position;taille;type" is the one SchemaIni
+                                // splits on ';'.
+                                stwriteFmt.WriteLine(
+                                        dRw["libdd"].ToString() + ";" 
+                                        + iPos + ";" + dRw["taille"].ToString() 
+                                        + ";" +  dRw["type"].ToString());
 
-                            // taille is read from the XML as text, so a non-numeric width throws
-                            // here and is reported through the catch below.
-                            iPos += Convert.ToInt32(dRw["taille"]);
-                        }                        
+                                // taille is read from the XML as text, so a non-numeric width throws
+                                // here and is reported through the catch below, after the partial
+                                // file is removed so that a later run creates it again.
+                                iPos += Convert.ToInt32(dRw["taille"]);
+                            }                        
+                        }
+                        catch
+                        {
+                            stwriteFmt.Close();
+                            File.Delete(sNomFic);
+                            throw;
+                        }
                         
                         stwriteFmt.Close();
                     }
@@ -619,9 +629,15 @@ namespace FICHSUP_PSY.Format
                 XmlReader xmlReader = XmlReader.Create(reader, settings);
                 // Without an inline schema the structure is inferred: repeated elements become
                 // tables and every column is a string.
-                oDs.ReadXml(xmlReader);
-                xmlReader.Close();
-                reader.Close();
+                try
+                {
+                    oDs.ReadXml(xmlReader);
+                }
+                finally
+                {
+                    xmlReader.Close();
+                    reader.Close();
+                }
 
                 return oDs;
             }
@@ -651,9 +667,15 @@ namespace FICHSUP_PSY.Format
                 settings.DtdProcessing = DtdProcessing.Prohibit;
                 settings.XmlResolver = null;
                 XmlReader xmlReader = XmlReader.Create(reader, settings);
-                oDs.ReadXml(xmlReader);
-                xmlReader.Close();
-                reader.Close();
+                try
+                {
+                    oDs.ReadXml(xmlReader);
+                }
+                finally
+                {
+                    xmlReader.Close();
+                    reader.Close();
+                }
 
                 return oDs;
             }

@@ -381,10 +381,10 @@ namespace FICHSUP_PSY.Interface_graphique
 				DataView aDV = new DataView(dt);
 				aDV.Sort = strTri;
 				// The result of FindRows is discarded; only the second view's Find below sets the
-				// grid position, using an ascending sort on the first column while the grid's own
-				// view is sorted descending.
+				// grid position, using the descending sort on the first column of the grid's own
+				// view.
 				aDV.FindRows(iPosition);
-				aDV = new DataView(dt,"",strTri,DataViewRowState.CurrentRows);
+				aDV = new DataView(dt,"",strTri +" DESC",DataViewRowState.CurrentRows);
 				dataGrid1.CurrentRowIndex = aDV.Find(iPosition);
 			
                 
@@ -428,9 +428,10 @@ namespace FICHSUP_PSY.Interface_graphique
 				return;
 			}
 
-			// These two checks sit outside any try block, so an invalid FINESS here escapes the
-			// handler as an unhandled exception instead of showing the warning box used by the
-			// other buttons.
+			// An invalid FINESS here shows the warning box of the catch below, as with the other
+			// buttons.
+			try{
+
 			try
 			{
 				fmt.VerifFmtFiness(sFinessJur) ;
@@ -449,7 +450,6 @@ namespace FICHSUP_PSY.Interface_graphique
 				throw new Exception("Veuillez saisir le N° FINESS Géographique." + Environment.NewLine + erreurFiness.Message) ;
 			}
 		
-			try{
                 
 				//Suppression 
 			    string sKey = dataGrid1[dataGrid1.CurrentRowIndex,0].ToString()  ;
@@ -589,6 +589,7 @@ namespace FICHSUP_PSY.Interface_graphique
 						{
 							isSaisieOK = true ;
 						}
+						fen.Dispose();
 						break;
 					}
 

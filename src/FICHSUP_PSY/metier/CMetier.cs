@@ -155,7 +155,8 @@ namespace FICHSUP_PSY.metier
 			//appel du contructeur d'une nouvelle date en fonction de la longueur de la chaine
 			switch(sDate.Length)
 			{
-				case 6: dRet=new DateTime(Convert.ToInt32(sDate.Substring(4,2)),Convert.ToInt32(sDate.Substring(2,2)),Convert.ToInt32(sDate.Substring(0,2)));break;
+				// A two-digit year is read with the calendar's century rule (26 gives 2026).
+				case 6: dRet=new DateTime(System.Globalization.CultureInfo.CurrentCulture.Calendar.ToFourDigitYear(Convert.ToInt32(sDate.Substring(4,2))),Convert.ToInt32(sDate.Substring(2,2)),Convert.ToInt32(sDate.Substring(0,2)));break;
 				case 8: 
 					// Only leading and trailing '/' or '-' are removed. An 8-character value with
 					// inner separators does not become ddMMyyyy.
@@ -473,7 +474,9 @@ namespace FICHSUP_PSY.metier
 		public void AjoutNumSeq(string sFicIn, string sFicOut)
 		{
 			StreamReader sr = new StreamReader(sFicIn,System.Text.Encoding.Default);
-			StreamWriter sw = new StreamWriter(sFicOut,false,System.Text.Encoding.Default);
+			StreamWriter sw;
+			// The source stays closed when the destination cannot be created.
+			try{sw = new StreamWriter(sFicOut,false,System.Text.Encoding.Default);}catch{sr.Close(); throw;}
 			int num = 0;
 			String line = String.Empty;
 			try
@@ -520,7 +523,9 @@ namespace FICHSUP_PSY.metier
 
 			//Lecture du fichier à déouper  
 			StreamReader sr = new StreamReader(sFileNameSrc,System.Text.Encoding.Default);
-			StreamWriter sw = new StreamWriter(sFileNameDest,false,System.Text.Encoding.Default);
+			StreamWriter sw;
+			// The source stays closed when the destination cannot be created.
+			try{sw = new StreamWriter(sFileNameDest,false,System.Text.Encoding.Default);}catch{sr.Close(); throw;}
 			try
 			{
 				while((sLu = sr.ReadLine())!=null)
@@ -613,7 +618,9 @@ namespace FICHSUP_PSY.metier
 
 			//enregistrement nouveau format
 			StreamReader sr = new StreamReader(sFileNameSrc,System.Text.Encoding.Default);
-			StreamWriter sw = new StreamWriter(sFileNameDest,false,System.Text.Encoding.Default);
+			StreamWriter sw;
+			// The source stays closed when the destination cannot be created.
+			try{sw = new StreamWriter(sFileNameDest,false,System.Text.Encoding.Default);}catch{sr.Close(); throw;}
 			try
 			{
 				while((sLu = sr.ReadLine())!=null)
@@ -879,10 +886,16 @@ namespace FICHSUP_PSY.metier
 			if (Append) fc=new FileStream(fichier,FileMode.Append);
 			else fc=new FileStream(fichier,FileMode.Create);
 			fs=new StreamWriter(fc,System.Text.Encoding.Default);
-			if(AffCart)Cartouche(sPathApp,fs,"Config",sNomProduit);
-			if(AffDate)fs.WriteLine("DATE OPERATION : " + DateTime.Now);
-			fs.WriteLine(Message);
-			fs.Close();
+			try
+			{
+				if(AffCart)Cartouche(sPathApp,fs,"Config",sNomProduit);
+				if(AffDate)fs.WriteLine("DATE OPERATION : " + DateTime.Now);
+				fs.WriteLine(Message);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 
 		public void EcritFichierLog(string fichier,bool AffDate,bool Append,string Message)
@@ -949,6 +962,7 @@ namespace FICHSUP_PSY.metier
 			{
 				// Any read failure, including more "fichier" entries than nb_files announces,
 				// returns null instead of throwing.
+				xmltr.Close();
 				return null;
 			}
 			xmltr.Close();
@@ -972,6 +986,7 @@ namespace FICHSUP_PSY.metier
 			} 
 			catch(Exception) 
 			{
+				xmltr.Close();
 				return null;
 			}
 			xmltr.Close();
