@@ -431,24 +431,23 @@ namespace FICHSUP_PSY.Interface_graphique
 			// An invalid FINESS here shows the warning box of the catch below, as with the other
 			// buttons.
 			try{
+				try
+				{
+					fmt.VerifFmtFiness(sFinessJur) ;
+				}
+				catch(FormatException erreurFiness) 
+				{
+					throw new Exception("Veuillez saisir le N° FINESS Juridique." + Environment.NewLine + erreurFiness.Message) ;
+				}
 
-			try
-			{
-				fmt.VerifFmtFiness(sFinessJur) ;
-			}
-			catch(FormatException erreurFiness) 
-			{
-				throw new Exception("Veuillez saisir le N° FINESS Juridique." + Environment.NewLine + erreurFiness.Message) ;
-			}
-
-			try
-			{
-				fmt.VerifFmtFiness(sFinessGeo) ;
-			}
-			catch(FormatException erreurFiness) 
-			{
-				throw new Exception("Veuillez saisir le N° FINESS Géographique." + Environment.NewLine + erreurFiness.Message) ;
-			}
+				try
+				{
+					fmt.VerifFmtFiness(sFinessGeo) ;
+				}
+				catch(FormatException erreurFiness) 
+				{
+					throw new Exception("Veuillez saisir le N° FINESS Géographique." + Environment.NewLine + erreurFiness.Message) ;
+				}
 		
                 
 				//Suppression 
