@@ -773,8 +773,9 @@ namespace FICHSUP_PSY.BDD
                 }
             }
             // This update and the insert below run when the user accepts the carry-over, or when
-            // there is nothing to carry over. The carried-over rows are stamped with the current period's dates before they are
-            // appended, and get new NOBS keys since that column was dropped.
+            // there is nothing to carry over. The carried-over rows are stamped with the current
+            // period's dates before they are appended, and get new NOBS keys since that column was
+            // dropped.
             if ( ! moAcBD.doREQ_ACT("UPDATE WksRep set DATEDEBUT = '" + EchapperQuote(sDateTrimEC[0]) + "', DATEFIN = '" + EchapperQuote(sDateTrimEC[1]) + "'"))
                 throw new Exception("Erreur de report du trimestre précédent.");
             

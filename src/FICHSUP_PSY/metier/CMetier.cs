@@ -475,7 +475,7 @@ namespace FICHSUP_PSY.metier
 		{
 			StreamReader sr = new StreamReader(sFicIn,System.Text.Encoding.Default);
 			StreamWriter sw;
-			// The source stays closed when the destination cannot be created.
+			// The source is closed again when the destination cannot be created.
 			try{sw = new StreamWriter(sFicOut,false,System.Text.Encoding.Default);}catch{sr.Close(); throw;}
 			int num = 0;
 			String line = String.Empty;
@@ -524,7 +524,7 @@ namespace FICHSUP_PSY.metier
 			//Lecture du fichier à déouper  
 			StreamReader sr = new StreamReader(sFileNameSrc,System.Text.Encoding.Default);
 			StreamWriter sw;
-			// The source stays closed when the destination cannot be created.
+			// The source is closed again when the destination cannot be created.
 			try{sw = new StreamWriter(sFileNameDest,false,System.Text.Encoding.Default);}catch{sr.Close(); throw;}
 			try
 			{
@@ -619,7 +619,7 @@ namespace FICHSUP_PSY.metier
 			//enregistrement nouveau format
 			StreamReader sr = new StreamReader(sFileNameSrc,System.Text.Encoding.Default);
 			StreamWriter sw;
-			// The source stays closed when the destination cannot be created.
+			// The source is closed again when the destination cannot be created.
 			try{sw = new StreamWriter(sFileNameDest,false,System.Text.Encoding.Default);}catch{sr.Close(); throw;}
 			try
 			{
