@@ -87,21 +87,21 @@ namespace FICHSUP_PSY.Tests
 					Form1 f = Demarrer();
 					TextBox txt = Prive.Champ<TextBox>(f, "txtFINESSJ");
 					txt.Text = "2A1234567";
-					Prive.Clic(f, "Ctrlfiness");
+					Prive.Clic(f, "CtrlFinessJ");
 					sTitre = f.Text;
 					Assert.Equal("2A1234567", p.Table("SELECT FINESSJ FROM Config").Rows[0][0]);
 					// Vidé : le titre ne peut plus être construit, le message s'affiche quand même
 					txt.Text = "";
-					Prive.Clic(f, "Ctrlfiness");
+					Prive.Clic(f, "CtrlFinessJ");
 					Assert.Equal("", p.Table("SELECT FINESSJ FROM Config").Rows[0][0]);
 					Prive.Champ<TextBox>(f, "txtFINESSG").Text = "12";
-					Prive.Clic(f, "Ctrl2finess");
+					Prive.Clic(f, "CtrlFinessG");
 					txt.Text = "2C1234567";
-					Prive.Clic(f, "Ctrlfiness");
+					Prive.Clic(f, "CtrlFinessJ");
 					sZone = txt.Text;
 					bOuverte = f.Visible;
 					txt.Text = "2B1234567";
-					Prive.Clic(f, "Ctrlfiness");
+					Prive.Clic(f, "CtrlFinessJ");
 					sTitre2 = f.Text;
 					f.Close();
 				});
@@ -170,7 +170,7 @@ namespace FICHSUP_PSY.Tests
 					Form1 f = new Form1();
 					f.Shown += (s, e) => f.BeginInvoke((Action)(() =>
 					{
-						Prive.Clic(f, "mnuAide_Click");
+						Prive.Clic(f, "mnuQuitter_Click");
 						bFermee = f.IsDisposed;
 						if (!bFermee) f.Close();
 					}));

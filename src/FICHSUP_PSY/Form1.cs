@@ -35,14 +35,14 @@ namespace FICHSUP_PSY
 		private System.Windows.Forms.Label label3;
 		private System.Windows.Forms.ComboBox cmbPeriode;
 		private System.Windows.Forms.MenuItem mnuFichier;
-		private System.Windows.Forms.MenuItem mnuAide;
+		private System.Windows.Forms.MenuItem mnuQuitter;
 		private System.Windows.Forms.Button btnePOP;
 		private System.Windows.Forms.Label label4;
 		private System.Windows.Forms.ComboBox cmbAnnee;
 		private System.Windows.Forms.TextBox txtFINESSG;
 		private System.Windows.Forms.TextBox txtFINESSJ;
 		private System.Windows.Forms.Button btnSaisir;
-		private System.Windows.Forms.MenuItem mnuDoc;
+		private System.Windows.Forms.MenuItem mnuAide;
 		private System.Windows.Forms.OpenFileDialog OpenFicImp;
 		private System.Windows.Forms.Button btnImport;
 		private System.Windows.Forms.Label label5;
@@ -110,8 +110,8 @@ namespace FICHSUP_PSY
 			this.mnPrincipal = new System.Windows.Forms.MainMenu(this.components);
 			this.mnuFichier = new System.Windows.Forms.MenuItem();
 			this.mnuParamRepertoire = new System.Windows.Forms.MenuItem();
-			this.mnuDoc = new System.Windows.Forms.MenuItem();
 			this.mnuAide = new System.Windows.Forms.MenuItem();
+			this.mnuQuitter = new System.Windows.Forms.MenuItem();
 			this.mnuManuel = new System.Windows.Forms.MenuItem();
 			this.mnuApropos = new System.Windows.Forms.MenuItem();
 			this.btnePOP = new System.Windows.Forms.Button();
@@ -165,14 +165,14 @@ namespace FICHSUP_PSY
             // 
             this.mnPrincipal.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuFichier,
-            this.mnuDoc});
+            this.mnuAide});
             // 
             // mnuFichier
             // 
             this.mnuFichier.Index = 0;
             this.mnuFichier.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuParamRepertoire,
-            this.mnuAide});
+            this.mnuQuitter});
             this.mnuFichier.Text = "Fichier";
             // 
             // mnuParamRepertoire
@@ -181,19 +181,19 @@ namespace FICHSUP_PSY
             this.mnuParamRepertoire.Text = "Paramétrage des répertoires";
             this.mnuParamRepertoire.Click += new System.EventHandler(this.mnuParamRepertoire_Click);
             // 
-            // mnuDoc
-            // 
-            this.mnuDoc.Index = 1;
-            this.mnuDoc.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-            this.mnuManuel,
-            this.mnuApropos});
-            this.mnuDoc.Text = "Aide";
-            // 
             // mnuAide
             // 
             this.mnuAide.Index = 1;
-            this.mnuAide.Text = "Quitter";
-            this.mnuAide.Click += new System.EventHandler(this.mnuAide_Click);
+            this.mnuAide.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.mnuManuel,
+            this.mnuApropos});
+            this.mnuAide.Text = "Aide";
+            // 
+            // mnuQuitter
+            // 
+            this.mnuQuitter.Index = 1;
+            this.mnuQuitter.Text = "Quitter";
+            this.mnuQuitter.Click += new System.EventHandler(this.mnuQuitter_Click);
             // 
             // mnuManuel
             // 
@@ -377,7 +377,7 @@ namespace FICHSUP_PSY
             this.btnQuitter.Size = new System.Drawing.Size(120, 23);
             this.btnQuitter.TabIndex = 3;
             this.btnQuitter.Text = "Quitter";
-            this.btnQuitter.Click += new System.EventHandler(this.mnuAide_Click);
+            this.btnQuitter.Click += new System.EventHandler(this.mnuQuitter_Click);
             // 
             // grpParam
             // 
@@ -502,7 +502,7 @@ namespace FICHSUP_PSY
             this.txtFINESSJ.Name = "txtFINESSJ";
             this.txtFINESSJ.Size = new System.Drawing.Size(144, 20);
             this.txtFINESSJ.TabIndex = 0;
-            this.txtFINESSJ.Leave += new System.EventHandler(this.Ctrlfiness);
+            this.txtFINESSJ.Leave += new System.EventHandler(this.CtrlFinessJ);
             // 
             // label3
             // 
@@ -520,7 +520,7 @@ namespace FICHSUP_PSY
             this.txtFINESSG.Name = "txtFINESSG";
             this.txtFINESSG.Size = new System.Drawing.Size(144, 20);
             this.txtFINESSG.TabIndex = 1;
-            this.txtFINESSG.Leave += new System.EventHandler(this.Ctrl2finess);
+            this.txtFINESSG.Leave += new System.EventHandler(this.CtrlFinessG);
             // 
             // label7
             // 
@@ -551,7 +551,7 @@ namespace FICHSUP_PSY
             this.Name = "Form1";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "FICHSUP-PSY";
-            this.Load += new System.EventHandler(this.CFiche_Load);
+            this.Load += new System.EventHandler(this.Form1_Load);
             this.grpTrt.ResumeLayout(false);
             this.groupBox2.ResumeLayout(false);
             this.grpSaisie.ResumeLayout(false);
@@ -577,7 +577,7 @@ namespace FICHSUP_PSY
 			Application.Run(new Form1());
 		}
 
-		private void CFiche_Load(object o, EventArgs e) 
+		private void Form1_Load(object o, EventArgs e) 
 		{
 			// Ouvre le paramétrage
 			if (Quatevia.Commun.ParametrageRepertoire.Properties.Settings.Default.RepertoireTravail == string.Empty || 
@@ -678,7 +678,7 @@ namespace FICHSUP_PSY
 			}
 		}
 
-		private void mnuAide_Click(object o, EventArgs e) 
+		private void mnuQuitter_Click(object o, EventArgs e) 
 		{
 			Application.Exit();
 		}
@@ -688,7 +688,7 @@ namespace FICHSUP_PSY
 		/// </summary>
 		/// <param name="o"></param>
 		/// <param name="e"></param>
-		private void Ctrlfiness(object o, EventArgs e)
+		private void CtrlFinessJ(object o, EventArgs e)
 		{
 			FormatReader m_oFmt = new FormatReader();
 			String FINESSPSY = "999999999";
@@ -743,7 +743,7 @@ namespace FICHSUP_PSY
 		/// </summary>
 		/// <param name="o"></param>
 		/// <param name="e"></param>
-		private void Ctrl2finess(object o, EventArgs e)
+		private void CtrlFinessG(object o, EventArgs e)
 		{
 			FormatReader m_oFmt = new FormatReader();
 			String FINESSPSY = "999999999";
