@@ -920,11 +920,11 @@ namespace FICHSUP_PSY
 			// Le nom des colonnes
 			int iIndexColNomFic = 0;
 			
-			int iIndexColNomFic1 = 3;
+			int iIndexColFormat = 3;
 
-			int iIndexTitre;
-			int iIndexDateE;
-			int iIndexDateS;
+			int iNbLu;
+			int iNbOK;
+			int iNbKO;
 			bool bReplace;
 			
 			string[] tabListFichierReplace = new string[1];
@@ -983,17 +983,17 @@ namespace FICHSUP_PSY
 				OpenFicImp.AddExtension = true;
 				OpenFicImp.CheckPathExists = true;
 				OpenFicImp.Title = String.Concat("Importation d'un fichier : ", foundRow.ItemArray[iIndexColNomFic]);
-				string tabtable = foundRow.ItemArray[iIndexColNomFic1].ToString();
+				string tabtable = foundRow.ItemArray[iIndexColFormat].ToString();
 				string cmdLines = sPathWorkApp + ConfigurationManager.AppSettings[tabtable];
 				string temp = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
 				string tpsFichierInCtl = temp + "\\" + tabtable + ".ctl.err.in.txt";
 				string tpsFichierInRtt = temp + "\\" + tabtable + ".rtt.txt";
 				string Champ = "champ";
 				
-				int index = 2;
-				int index1 = 5;
-				int coltaille = 6;
-				int iIndexTitrePk = 0;
+				int iPosRefErr = 2;
+				int iPosRefFmt = 5;
+				int iPosNomRef = 6;
+				int iPosTaillRef = 0;
 				bReplace = true;
 				string refpath = sPathWorkApp + ConfigurationManager.AppSettings["repref"];
 				char sep = '|';
@@ -1025,13 +1025,13 @@ namespace FICHSUP_PSY
 					{
 						m_oMet.DecoupFic(sPathWorkApp, sProduct, tmpseq, sFicSaveSql, 
 							sPathGexco, cmdLines, Champ, sLibColTaillePk, 
-							out iIndexTitre, out iIndexDateE, out iIndexDateS);
+							out iNbLu, out iNbOK, out iNbKO);
 						bReplace = false;
 						m_oMet.CompParamFic(sPathWorkApp, sFicSaveSql, sPathSesatExe,
 							sPathGexco, sProduct, cmdLines,
 							Champ, sLibColLibelle,sColDateActe,sLibColTaillePk,
-							out iIndexTitre, out iIndexDateE, out iIndexDateS, bReplace);
-						if (iIndexDateS > 0)
+							out iNbLu, out iNbOK, out iNbKO, bReplace);
+						if (iNbKO > 0)
 						{
 							Util.OuvrirDocument(sPathGexco).WaitForExit();
 							if (MessageBox.Show("Des erreurs ont été détectées, êtes-vous sur de vouloir continuer?", "Importation du fichier " + foundRow.ItemArray[iIndexColNomFic], MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
@@ -1049,11 +1049,11 @@ namespace FICHSUP_PSY
 					//20 Vérifier si il n'y a pas de anomalie
 					m_oFmt.ControlValidFic(cmdLines, sPathSesatExe, 
 						tpsFichierInCtl, tpsFichierInRtt, refpath, 
-						out iIndexTitre, out iIndexDateE, out iIndexDateS);
+						out iNbLu, out iNbOK, out iNbKO);
 					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierInCtl, sPathGexco, 
-                        sep, index, index1, cmdLines, Champ, 
-                        iIndexTitre, iIndexDateE, iIndexDateS, bReplace);
-					if (iIndexDateS > 0)
+                        sep, iPosRefErr, iPosRefFmt, cmdLines, Champ, 
+                        iNbLu, iNbOK, iNbKO, bReplace);
+					if (iNbKO > 0)
 					{
 						Util.OuvrirDocument(sPathGexco).WaitForExit();
 						if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même importer?", "Importation du fichier "+ foundRow.ItemArray[iIndexColNomFic], 
@@ -1067,7 +1067,7 @@ namespace FICHSUP_PSY
 					m_oTrtBD.ImportFicBDD(sPathWorkApp, tableInLink, tabFicRtt, tabFicFmt, tabChamp, null);
 
 					//24. Mise à jour des champs null
-					m_oTrtBD.MAJChampsNull(sPathWorkApp, tableTmp, cmdLines, Champ, iIndexTitrePk, null);
+					m_oTrtBD.MAJChampsNull(sPathWorkApp, tableTmp, cmdLines, Champ, iPosTaillRef, null);
 
 					//25.Réaliser les agrégats spécifiques au RPA
 					if (findTheseVals == "rpa") 
@@ -1083,10 +1083,10 @@ namespace FICHSUP_PSY
 						this.cmbAnnee.SelectedValue.ToString());
 
 					//26 Group by
-					m_oTrtBD.GroupTable(sPathWorkApp, tableTmp, findTheseVals, Champ, cmdLines, sPathGexco, coltaille, iIndexTitrePk);
+					m_oTrtBD.GroupTable(sPathWorkApp, tableTmp, findTheseVals, Champ, cmdLines, sPathGexco, iPosNomRef, iPosTaillRef);
 
 					//23. Mise a jours des valeurs nobs
-					m_oTrtBD.MAJChampsNull(sPathWorkApp, findTheseVals, cmdLines, Champ, iIndexTitrePk, "NOBS");
+					m_oTrtBD.MAJChampsNull(sPathWorkApp, findTheseVals, cmdLines, Champ, iPosTaillRef, "NOBS");
 				
 					MessageBox.Show("Importation terminée");
 				}
@@ -1166,18 +1166,18 @@ namespace FICHSUP_PSY
 			string temp = "";
 			String sPathAppDir = sPathApplication.Substring(0, sPathApplication.LastIndexOf("\\"));
 			string sFicSaveResult = "";
-			int iIndexTitre = 0;
-			int iIndexDateE = 0;
-			int iIndexDateS = 0;
+			int iNbLu = 0;
+			int iNbOK = 0;
+			int iNbKO = 0;
 			string Champ = "champ";
 			string sLibColFicIn = "fichier";
-			int index1 = 5;
-			int iTemp = 0;
-			int index = 2;
+			int iPosRefFmt = 5;
+			int iPosTaillRef = 0;
+			int iPosRefErr = 2;
 			// Le nom des colonnes
 			int iIndexColNomFic = 0;
-			int iIndexTitre2 = 3;
-			int iIndexTitre3 = 2;
+			int iIndexColFormat = 3;
+			int iIndexColType = 2;
 			
 			string findTheseVals = "aaa";
 			int TotalComptage;
@@ -1209,10 +1209,10 @@ namespace FICHSUP_PSY
 				// would then throw NullReferenceException.
 				DataRow foundRow = tabFicIn.Rows.Find(findTheseVals);
 				//Le row qui correspond
-				string exportColSortie = foundRow.ItemArray[iIndexTitre2].ToString();
+				string exportColSortie = foundRow.ItemArray[iIndexColFormat].ToString();
 				string tableInTrajectoire = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
 				
-				int[] SizeCham = this.m_oMet.RecupListTailleChamps(tabTableInfo, iTemp);
+				int[] SizeCham = this.m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				
 				if (!this.m_oMet.CreateFolder(sPathAppDir))
 				{
@@ -1271,7 +1271,7 @@ namespace FICHSUP_PSY
 				// 123456789 and year 2024. A non-numeric stored period makes Convert.ToInt32
 				// throw, and the export is then cancelled by the catch below.
 				string nomFic = String.Concat(_Finess, ".", nIdAnnee, ".", Convert.ToString(Convert.ToInt32(nIdPeriode) * 3));
-				string pathFicsorPrefixe = String.Concat(temp, "\\", nomFic, ".", foundRow.ItemArray[iIndexTitre3]) ;
+				string pathFicsorPrefixe = String.Concat(temp, "\\", nomFic, ".", foundRow.ItemArray[iIndexColType]) ;
 				string pathFicsorPrefixeZip = String.Concat(pathFicsorPrefixe, ".zip");
 				//1.Ouverture du fichier
 				StreamWriter SWFicsor2 = new StreamWriter(sFicSaveSql, false);
@@ -1291,19 +1291,19 @@ namespace FICHSUP_PSY
 				//	verification tailles du fixe
 				m_oFmt.ControlValidFic(sCmdLine, sFicSaveSql, 
 					tableInTrajectoire, pathFicsorPrefixe, sFicSaveResult, 
-					out iIndexTitre, out iIndexDateE, out iIndexDateS);
+					out iNbLu, out iNbOK, out iNbKO);
 				m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tableInTrajectoire, sPathApplication,
-					sep, index, index1, sCmdLine, Champ, 
-					iIndexTitre, iIndexDateE, iIndexDateS, bReplace);
+					sep, iPosRefErr, iPosRefFmt, sCmdLine, Champ, 
+					iNbLu, iNbOK, iNbKO, bReplace);
 
 				//	6. effacement des fichiers intermédiaires
 				File.Delete(sFicSaveSql);
 
                 File.Delete(tableInTrajectoire); 
 
-				// A positive iIndexDateS means validation found errors. The error report is opened
+				// A positive iNbKO means validation found errors. The error report is opened
 				// and the method waits for it to close before asking whether to go on.
-				if (iIndexDateS > 0)
+				if (iNbKO > 0)
 				{
 					Util.OuvrirDocument(sPathApplication).WaitForExit();
 					if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même exporter?", "Exportation du fichier " + foundRow.ItemArray[iIndexColNomFic], 
@@ -1329,7 +1329,7 @@ namespace FICHSUP_PSY
                     throw new Exception("Fichier vide");
 				}
 				
-				EnvEpop(foundRow.ItemArray[iIndexTitre3].ToString(), pathFicsorPrefixe, pathFicsorPrefixeZip, foundRow.ItemArray[iIndexColNomFic].ToString());
+				EnvEpop(foundRow.ItemArray[iIndexColType].ToString(), pathFicsorPrefixe, pathFicsorPrefixeZip, foundRow.ItemArray[iIndexColNomFic].ToString());
 				//7. effacement des fichiers intermédiaires
 				File.Delete(pathFicsorPrefixe);
 				// The client configuration is loaded from file on the first send only. Later sends
@@ -1428,18 +1428,18 @@ namespace FICHSUP_PSY
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
 			string sPathAppli = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"];
 			string sFicSaveResult = "";
-			int iIndexTitre = 0;
-			int iIndexDateE = 0;
-			int iIndexDateS = 0;
+			int iNbLu = 0;
+			int iNbOK = 0;
+			int iNbKO = 0;
 			string sLibColFicIn = "fichier";
 			string Champ = "champ";
-			int index1 = 5;
-			int iTemp = 0;
-			int index = 2;
+			int iPosRefFmt = 5;
+			int iPosTaillRef = 0;
+			int iPosRefErr = 2;
 			// Le nom des colonnes
 			int iIndexColNomFic = 0;
-			int iIndexTitre2 = 3;
-			int iIndexTitre3 = 2;
+			int iIndexColFormat = 3;
+			int iIndexColType = 2;
 			
 			string findTheseVals = "aaa";
 			int TotalComptage;
@@ -1468,10 +1468,10 @@ namespace FICHSUP_PSY
 				tabFicIn.PrimaryKey = colPK;
 				DataRow foundRow = tabFicIn.Rows.Find(findTheseVals);
 				//Le row qui correspond
-				String exportColSortie = foundRow.ItemArray[iIndexTitre2].ToString();
+				String exportColSortie = foundRow.ItemArray[iIndexColFormat].ToString();
 				String tableInTrajectoire = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
 				
-				int[] tabSizeCham = m_oMet.RecupListTailleChamps(tabTableInfo, iTemp);
+				int[] tabSizeCham = m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				if (!m_oMet.CreateFolder(sPathAppDir))
 				{
 					throw new Exception("Impossible de créer le dossier ");
@@ -1562,17 +1562,17 @@ namespace FICHSUP_PSY
 
 					//	verification tailles du fixe
 					m_oFmt.ControlValidFic(sCmdLine, sFicSaveSql, tableInTrajectoire, pathFichier, 
-						sFicSaveResult, out iIndexTitre, out iIndexDateE, out iIndexDateS);
+						sFicSaveResult, out iNbLu, out iNbOK, out iNbKO);
 					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tableInTrajectoire, sPathApplication,
-						sep, index, index1, sCmdLine, Champ, 
-						iIndexTitre, iIndexDateE, iIndexDateS, bReplace);
+						sep, iPosRefErr, iPosRefFmt, sCmdLine, Champ, 
+						iNbLu, iNbOK, iNbKO, bReplace);
 
 					//6. effacement des fichiers intermédiaires
 					File.Delete(sFicSaveSql);
 
                     File.Delete(tableInTrajectoire);
 
-					if (iIndexDateS > 0)
+					if (iNbKO > 0)
 					{
 						Util.OuvrirDocument(sPathApplication).WaitForExit();
 						if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même exporter?", "Exportation du fichier " + foundRow.ItemArray[iIndexColNomFic], 
@@ -1595,7 +1595,7 @@ namespace FICHSUP_PSY
 						throw new Exception("Fichier vide");
 					}
 
-					EnvEpop(foundRow.ItemArray[iIndexTitre3].ToString(), pathFichier, pathFichierZip, foundRow.ItemArray[iIndexColNomFic].ToString());
+					EnvEpop(foundRow.ItemArray[iIndexColType].ToString(), pathFichier, pathFichierZip, foundRow.ItemArray[iIndexColNomFic].ToString());
 
 					//14. Archivage du fichier Ambp et des données
 					File.Delete(pathFichier);
