@@ -70,7 +70,7 @@ namespace FICHSUP_PSY
 		private System.Windows.Forms.SaveFileDialog SaveFicExp;
 		private System.Windows.Forms.FolderBrowserDialog RPS;
 		private string sPathApp;
-		private string PathSig;
+		private string sPathSauvegarde;
 		private string sPathWorkApp;
         private MenuItem mnuParamRepertoire;
         private System.ComponentModel.IContainer components;
@@ -598,7 +598,7 @@ namespace FICHSUP_PSY
 			m_oTrtBD = m_oUtil._oTrtBD;
 			sPathWorkApp = m_oUtil._PathWorkApp;
 			sPathApp = m_oUtil._PathApplication;
-			PathSig = Quatevia.Commun.ParametrageRepertoire.Properties.Settings.Default.RepertoireSauvegarde;
+			sPathSauvegarde = Quatevia.Commun.ParametrageRepertoire.Properties.Settings.Default.RepertoireSauvegarde;
 			// After a version change the reference files are copied from the application folder
 			// into the work folder, and the work folder falls back to the AppData default if it no
 			// longer exists.
@@ -907,11 +907,11 @@ namespace FICHSUP_PSY
 		private void btnImport_Click(object o, EventArgs e) 
 		{
 			FormatReader m_oFmt = new FormatReader();
-			string sPathAppli = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
+			string sPathRefLstFic = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
 			string sFicSaveSql = sPathWorkApp + ConfigurationManager.AppSettings["ficsor"];
-			string sPathSesatExe = sPathWorkApp + ConfigurationManager.AppSettings["ficsor2"];
+			string sFicAControler = sPathWorkApp + ConfigurationManager.AppSettings["ficsor2"];
 			
-			string sPathGexco = sPathWorkApp + ConfigurationManager.AppSettings["login"];
+			string sPathLog = sPathWorkApp + ConfigurationManager.AppSettings["login"];
 			string sLibColFicIn = "fichier";
 			string sLibColTaillePk = "taille";
 			string sLibColLibelle = "libelle";
@@ -953,7 +953,7 @@ namespace FICHSUP_PSY
 				}
 
 				//4.Remplir le tableau avec le fichier xml
-				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathAppli, sLibColFicIn);
+				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathRefLstFic, sLibColFicIn);
 				//le nom de la colonne contenant les extensions sera la pk
 				DataColumn[] colPK = new DataColumn[1];
 				// The extension column becomes the primary key so that Rows.Find can look up the
@@ -961,20 +961,20 @@ namespace FICHSUP_PSY
 				colPK[0] = tabFicIn.Columns[sLibColNomTable];
 				tabFicIn.PrimaryKey = colPK;
 				//5. Récupére le fichier à traiter
-				string findTheseVals = cmbListFic.SelectedValue.ToString();// Nom du fichier à importer
+				string sExtension = cmbListFic.SelectedValue.ToString();// Nom du fichier à importer
 				// SelectedValue is null when nothing is selected, so ToString throws before this
 				// test can run. In that case the outer catch reports the error instead of this
 				// message.
-				if (findTheseVals == "" || findTheseVals == null)
+				if (sExtension == "" || sExtension == null)
 				{
 					throw new Exception("Veuillez sélectionner un fichier à traiter.");
 				}
 
 				//Le row qui correspond
-				DataRow foundRow = tabFicIn.Rows.Find(findTheseVals);
+				DataRow foundRow = tabFicIn.Rows.Find(sExtension);
 				if (foundRow == null)
 				{
-					throw new NullReferenceException(String.Concat("Le fichier ", findTheseVals, " n'existe pas."));
+					throw new NullReferenceException(String.Concat("Le fichier ", sExtension, " n'existe pas."));
 				}
 				// Ouverture de la fenetre de dialogue windows
 				OpenFicImp.InitialDirectory = ".";
@@ -983,11 +983,11 @@ namespace FICHSUP_PSY
 				OpenFicImp.AddExtension = true;
 				OpenFicImp.CheckPathExists = true;
 				OpenFicImp.Title = String.Concat("Importation d'un fichier : ", foundRow.ItemArray[iIndexColNomFic]);
-				string tabtable = foundRow.ItemArray[iIndexColFormat].ToString();
-				string cmdLines = sPathWorkApp + ConfigurationManager.AppSettings[tabtable];
-				string temp = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
-				string tpsFichierInCtl = temp + "\\" + tabtable + ".ctl.err.in.txt";
-				string tpsFichierInRtt = temp + "\\" + tabtable + ".rtt.txt";
+				string sFormat = foundRow.ItemArray[iIndexColFormat].ToString();
+				string sNomRef = sPathWorkApp + ConfigurationManager.AppSettings[sFormat];
+				string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
+				string tpsFichierInCtl = sPathWks + "\\" + sFormat + ".ctl.err.in.txt";
+				string tpsFichierInRtt = sPathWks + "\\" + sFormat + ".rtt.txt";
 				string Champ = "champ";
 				
 				int iPosRefErr = 2;
@@ -997,20 +997,20 @@ namespace FICHSUP_PSY
 				bReplace = true;
 				string refpath = sPathWorkApp + ConfigurationManager.AppSettings["repref"];
 				char sep = '|';
-				string tableTmp = "Tmp" + findTheseVals;
+				string tableTmp = "Tmp" + sExtension;
 				string[] tableInLink = new string[1];
 				tableInLink[0] = tableTmp;
 				string[] tabFicRtt = new string[1];
 				tabFicRtt[0] = tpsFichierInRtt;
 				string[] tabFicFmt = new string[1];
-				tabFicFmt[0] = cmdLines;
+				tabFicFmt[0] = sNomRef;
 				string[] tabChamp = new string[1];
 				tabChamp[0] = Champ;
 				if (DialogResult.OK == OpenFicImp.ShowDialog()) 
 				{
 					//7. Réinitialise les répertoires de travail
-					this.m_oMet.ReinitDir(temp);
-					this.m_oMet.ReinitDir(sPathGexco.Substring(0, sPathGexco.LastIndexOf("\\")));
+					this.m_oMet.ReinitDir(sPathWks);
+					this.m_oMet.ReinitDir(sPathLog.Substring(0, sPathLog.LastIndexOf("\\")));
 
 					//10. Numérote les lignes du fichier dans un tmp
 					string tmpseq = sFicSaveSql + ".seq.txt";
@@ -1021,19 +1021,19 @@ namespace FICHSUP_PSY
 					// Only types listed in tabListFichierReplace ("rpa") are first split and
 					// checked. Their validated output then replaces the input for the common
 					// control, and every other type is controlled straight from the numbered copy.
-					if (m_oMet.bCompListe(findTheseVals,tabListFichierReplace))
+					if (m_oMet.bCompListe(sExtension,tabListFichierReplace))
 					{
 						m_oMet.DecoupFic(sPathWorkApp, sProduct, tmpseq, sFicSaveSql, 
-							sPathGexco, cmdLines, Champ, sLibColTaillePk, 
+							sPathLog, sNomRef, Champ, sLibColTaillePk, 
 							out iNbLu, out iNbOK, out iNbKO);
 						bReplace = false;
-						m_oMet.CompParamFic(sPathWorkApp, sFicSaveSql, sPathSesatExe,
-							sPathGexco, sProduct, cmdLines,
+						m_oMet.CompParamFic(sPathWorkApp, sFicSaveSql, sFicAControler,
+							sPathLog, sProduct, sNomRef,
 							Champ, sLibColLibelle,sColDateActe,sLibColTaillePk,
 							out iNbLu, out iNbOK, out iNbKO, bReplace);
 						if (iNbKO > 0)
 						{
-							Util.OuvrirDocument(sPathGexco).WaitForExit();
+							Util.OuvrirDocument(sPathLog).WaitForExit();
 							if (MessageBox.Show("Des erreurs ont été détectées, êtes-vous sur de vouloir continuer?", "Importation du fichier " + foundRow.ItemArray[iIndexColNomFic], MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 							{
 								MessageBox.Show("Importation du fichier '" + foundRow.ItemArray[iIndexColNomFic] + "' annulée");
@@ -1043,19 +1043,19 @@ namespace FICHSUP_PSY
 					}
 					else
 					{
-						sPathSesatExe = tmpseq;
+						sFicAControler = tmpseq;
 					}
 
 					//20 Vérifier si il n'y a pas de anomalie
-					m_oFmt.ControlValidFic(cmdLines, sPathSesatExe, 
+					m_oFmt.ControlValidFic(sNomRef, sFicAControler, 
 						tpsFichierInCtl, tpsFichierInRtt, refpath, 
 						out iNbLu, out iNbOK, out iNbKO);
-					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierInCtl, sPathGexco, 
-                        sep, iPosRefErr, iPosRefFmt, cmdLines, Champ, 
+					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierInCtl, sPathLog, 
+                        sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
                         iNbLu, iNbOK, iNbKO, bReplace);
 					if (iNbKO > 0)
 					{
-						Util.OuvrirDocument(sPathGexco).WaitForExit();
+						Util.OuvrirDocument(sPathLog).WaitForExit();
 						if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même importer?", "Importation du fichier "+ foundRow.ItemArray[iIndexColNomFic], 
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 						{
@@ -1067,15 +1067,15 @@ namespace FICHSUP_PSY
 					m_oTrtBD.ImportFicBDD(sPathWorkApp, tableInLink, tabFicRtt, tabFicFmt, tabChamp, null);
 
 					//24. Mise à jour des champs null
-					m_oTrtBD.MAJChampsNull(sPathWorkApp, tableTmp, cmdLines, Champ, iPosTaillRef, null);
+					m_oTrtBD.MAJChampsNull(sPathWorkApp, tableTmp, sNomRef, Champ, iPosTaillRef, null);
 
 					//25.Réaliser les agrégats spécifiques au RPA
-					if (findTheseVals == "rpa") 
+					if (sExtension == "rpa") 
 					{
 						this.m_oTrtBD.AgregRPA(sPathWorkApp, tableTmp);
 						tableTmp = "TMPT";
-						findTheseVals = "aaa";
-						cmdLines = this.sPathWorkApp + ConfigurationManager.AppSettings["A01"];
+						sExtension = "aaa";
+						sNomRef = this.sPathWorkApp + ConfigurationManager.AppSettings["A01"];
 					}
 
 					//27. mise à jour du champ periode
@@ -1083,10 +1083,10 @@ namespace FICHSUP_PSY
 						this.cmbAnnee.SelectedValue.ToString());
 
 					//26 Group by
-					m_oTrtBD.GroupTable(sPathWorkApp, tableTmp, findTheseVals, Champ, cmdLines, sPathGexco, iPosNomRef, iPosTaillRef);
+					m_oTrtBD.GroupTable(sPathWorkApp, tableTmp, sExtension, Champ, sNomRef, sPathLog, iPosNomRef, iPosTaillRef);
 
 					//23. Mise a jours des valeurs nobs
-					m_oTrtBD.MAJChampsNull(sPathWorkApp, findTheseVals, cmdLines, Champ, iPosTaillRef, "NOBS");
+					m_oTrtBD.MAJChampsNull(sPathWorkApp, sExtension, sNomRef, Champ, iPosTaillRef, "NOBS");
 				
 					MessageBox.Show("Importation terminée");
 				}
@@ -1112,8 +1112,8 @@ namespace FICHSUP_PSY
 		private void btnEdit_Click(object o, EventArgs e) 
 		{
 
-			string sCmdLine		= sPathWorkApp + ConfigurationManager.AppSettings["a01"]; 
-			string sPathAppli	= sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
+			string sNomRef		= sPathWorkApp + ConfigurationManager.AppSettings["a01"]; 
+			string sPathRefLstFic	= sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
 			string sLibColFicIn = "champ";
 			string sLibColtableIn = "fichier";
 			string sChampPkExp = "aaa";
@@ -1137,7 +1137,7 @@ namespace FICHSUP_PSY
 			{
 				ISaisie Fiche = new ISaisie(sPathWorkApp, tabDataVol, sChampPkExp,
 					nIdPeriode, nIdAnnee,
-					nIdFinessGeo, nIdFinessJur, sCmdLine, sLibColFicIn, sPathAppli, sLibColtableIn, iIndexcol);
+					nIdFinessGeo, nIdFinessJur, sNomRef, sLibColFicIn, sPathRefLstFic, sLibColtableIn, iIndexcol);
 				Fiche.ShowDialog();
 			}
 			catch(Exception ex) 
@@ -1158,13 +1158,13 @@ namespace FICHSUP_PSY
 			{
 				Directory.CreateDirectory(sPathWorkApp + "\\sys\\wks");
 			}
-			String sPathApplication = sPathWorkApp + ConfigurationManager.AppSettings["logout"];
-			string sCmdLine = sPathWorkApp + ConfigurationManager.AppSettings["a01_exp"]; 
-			string sPathAppli = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"];
+			String sPathLog = sPathWorkApp + ConfigurationManager.AppSettings["logout"];
+			string sNomRef = sPathWorkApp + ConfigurationManager.AppSettings["a01_exp"]; 
+			string sPathRefLstFic = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"];
 			string sProduct = System.Windows.Forms.Application.ProductName + " " + System.Windows.Forms.Application.ProductVersion;
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
 			string temp = "";
-			String sPathAppDir = sPathApplication.Substring(0, sPathApplication.LastIndexOf("\\"));
+			String sPathAppDir = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
 			string sFicSaveResult = "";
 			int iNbLu = 0;
 			int iNbOK = 0;
@@ -1179,24 +1179,24 @@ namespace FICHSUP_PSY
 			int iIndexColFormat = 3;
 			int iIndexColType = 2;
 			
-			string findTheseVals = "aaa";
+			string sExtension = "aaa";
 			int TotalComptage;
 			bool bReplace = false;
 			char sep = '|';
 			try 
 			{
 				//4.Remplir le tableau avec le fichier xml
-				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathAppli, sLibColFicIn);
+				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathRefLstFic, sLibColFicIn);
 				if (tabFicIn == null )
 				{
-					throw new NullReferenceException("Impossible d'interpréter le fichier " + sPathAppli);
+					throw new NullReferenceException("Impossible d'interpréter le fichier " + sPathRefLstFic);
 				}
 
 				//7. Récupére le fichier à traiter
-				DataTable tabTableInfo = m_oFmt.ReadXmlToDatatable(sCmdLine, Champ);
+				DataTable tabTableInfo = m_oFmt.ReadXmlToDatatable(sNomRef, Champ);
 				if (tabTableInfo == null )
 				{
-					throw new NullReferenceException("Impossible d'interpréter le fichier " + sCmdLine);
+					throw new NullReferenceException("Impossible d'interpréter le fichier " + sNomRef);
 				}
 				
 				//13. Création colonne clé unique.
@@ -1207,10 +1207,10 @@ namespace FICHSUP_PSY
 
 				// Find returns null if the reference list has no "aaa" row, and the next line
 				// would then throw NullReferenceException.
-				DataRow foundRow = tabFicIn.Rows.Find(findTheseVals);
+				DataRow foundRow = tabFicIn.Rows.Find(sExtension);
 				//Le row qui correspond
 				string exportColSortie = foundRow.ItemArray[iIndexColFormat].ToString();
-				string tableInTrajectoire = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
+				string tpsFichierOutCtl = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
 				
 				int[] SizeCham = this.m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				
@@ -1249,11 +1249,11 @@ namespace FICHSUP_PSY
 				// The filter joins table aaa to Config on both FINESS numbers and on the dates
 				// returned for the stored period and year. Those dates are inserted directly
 				// between quotes.
-				sSql = " WHERE "+ findTheseVals + ".FINESSGEO = Config.FINESSG AND "
-					+ findTheseVals + ".FINESSJUR = Config.FINESSJ AND "
-					+ findTheseVals + ".DATEDEBUT = '" + _Periode[0] + "' AND "
-					+ findTheseVals + ".DATEFIN = '" + _Periode[1] + "'";
-				string sql = "SELECT " + findTheseVals + ".* FROM " + findTheseVals + " ,Config " + sSql;
+				sSql = " WHERE "+ sExtension + ".FINESSGEO = Config.FINESSG AND "
+					+ sExtension + ".FINESSJUR = Config.FINESSJ AND "
+					+ sExtension + ".DATEDEBUT = '" + _Periode[0] + "' AND "
+					+ sExtension + ".DATEFIN = '" + _Periode[1] + "'";
+				string sql = "SELECT " + sExtension + ".* FROM " + sExtension + " ,Config " + sSql;
 
 				// Nom du fichier à creer
 				string _Finess = "999999999";
@@ -1274,38 +1274,38 @@ namespace FICHSUP_PSY
 				string pathFicsorPrefixe = String.Concat(temp, "\\", nomFic, ".", foundRow.ItemArray[iIndexColType]) ;
 				string pathFicsorPrefixeZip = String.Concat(pathFicsorPrefixe, ".zip");
 				//1.Ouverture du fichier
-				StreamWriter SWFicsor2 = new StreamWriter(sFicSaveSql, false);
+				StreamWriter SWFicsor = new StreamWriter(sFicSaveSql, false);
 				TotalComptage = -1;
 				//9. Prépare les tables directement en .dat
 				try
 				{
-					fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor2, findTheseVals, sql, 
+					fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor, sExtension, sql, 
 						SizeCham, 1);
 				}
 				finally
 				{
-					SWFicsor2.Close();
+					SWFicsor.Close();
 				}
 				TotalComptage = fichier.nblig;
 
 				//	verification tailles du fixe
-				m_oFmt.ControlValidFic(sCmdLine, sFicSaveSql, 
-					tableInTrajectoire, pathFicsorPrefixe, sFicSaveResult, 
+				m_oFmt.ControlValidFic(sNomRef, sFicSaveSql, 
+					tpsFichierOutCtl, pathFicsorPrefixe, sFicSaveResult, 
 					out iNbLu, out iNbOK, out iNbKO);
-				m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tableInTrajectoire, sPathApplication,
-					sep, iPosRefErr, iPosRefFmt, sCmdLine, Champ, 
+				m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierOutCtl, sPathLog,
+					sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
 					iNbLu, iNbOK, iNbKO, bReplace);
 
 				//	6. effacement des fichiers intermédiaires
 				File.Delete(sFicSaveSql);
 
-                File.Delete(tableInTrajectoire); 
+                File.Delete(tpsFichierOutCtl); 
 
 				// A positive iNbKO means validation found errors. The error report is opened
 				// and the method waits for it to close before asking whether to go on.
 				if (iNbKO > 0)
 				{
-					Util.OuvrirDocument(sPathApplication).WaitForExit();
+					Util.OuvrirDocument(sPathLog).WaitForExit();
 					if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même exporter?", "Exportation du fichier " + foundRow.ItemArray[iIndexColNomFic], 
 						MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 					{
@@ -1356,21 +1356,21 @@ namespace FICHSUP_PSY
 					// On first use the save folder is created and seeded with files from the
 					// application's sys\sauvegarde folder. A file already present is never
 					// overwritten.
-					if (!Directory.Exists(PathSig))
+					if (!Directory.Exists(sPathSauvegarde))
 					{
-						Directory.CreateDirectory(PathSig);
+						Directory.CreateDirectory(sPathSauvegarde);
 						if (Directory.Exists(sPathApp + @"\sys\sauvegarde"))
 						{
 							String [] fichiers = Directory.GetFiles(sPathApp + @"\sys\sauvegarde");
 							foreach (string file in fichiers)
-								if (!File.Exists(Path.Combine(PathSig, Path.GetFileName(file))))
-									File.Copy(file, Path.Combine(PathSig, Path.GetFileName(file)));
+								if (!File.Exists(Path.Combine(sPathSauvegarde, Path.GetFileName(file))))
+									File.Copy(file, Path.Combine(sPathSauvegarde, Path.GetFileName(file)));
 						}
 					}
 					// The zip is copied with overwrite allowed into the save folder, named by
 					// FINESS, year, period and a timestamp, so each send keeps its own copy unless
 					// two fall in the same second.
-					File.Copy(pathFicsorPrefixeZip, PathSig + "\\" + nomFic  + ".ambp_"  + GenerateId() + ".zip", true);
+					File.Copy(pathFicsorPrefixeZip, sPathSauvegarde + "\\" + nomFic  + ".ambp_"  + GenerateId() + ".zip", true);
 				}
 			}
 			catch(Exception ex) 
@@ -1419,14 +1419,14 @@ namespace FICHSUP_PSY
             {
                 Directory.CreateDirectory(sPathWorkApp + @"\sys\wks");
             }
-            String sPathApplication = sPathWorkApp + ConfigurationManager.AppSettings["logout"];
+            String sPathLog = sPathWorkApp + ConfigurationManager.AppSettings["logout"];
 			string temp = "";
 			String sPathAppDir = ""; 
-			sPathAppDir = sPathApplication.Substring(0, sPathApplication.LastIndexOf("\\"));
-            string sCmdLine = sPathWorkApp + ConfigurationManager.AppSettings["a01_exp"]; 
+			sPathAppDir = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
+            string sNomRef = sPathWorkApp + ConfigurationManager.AppSettings["a01_exp"]; 
 			string sProduct = System.Windows.Forms.Application.ProductName + " " + System.Windows.Forms.Application.ProductVersion;
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
-			string sPathAppli = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"];
+			string sPathRefLstFic = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"];
 			string sFicSaveResult = "";
 			int iNbLu = 0;
 			int iNbOK = 0;
@@ -1441,24 +1441,24 @@ namespace FICHSUP_PSY
 			int iIndexColFormat = 3;
 			int iIndexColType = 2;
 			
-			string findTheseVals = "aaa";
+			string sExtension = "aaa";
 			int TotalComptage;
 			bool bReplace = false;
 			char sep = '|';
 			try 
 			{
 				//4.Remplir le tableau avec le fichier xml
-				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathAppli, sLibColFicIn);
+				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathRefLstFic, sLibColFicIn);
 				if (tabFicIn == null )
 				{
-					throw new NullReferenceException("Impossible d'interpréter le fichier " + sPathAppli);
+					throw new NullReferenceException("Impossible d'interpréter le fichier " + sPathRefLstFic);
 				}
 
 				//7. Récupére le fichier à traiter
-				DataTable tabTableInfo = m_oFmt.ReadXmlToDatatable(sCmdLine, Champ);
+				DataTable tabTableInfo = m_oFmt.ReadXmlToDatatable(sNomRef, Champ);
 				if (tabTableInfo == null)
 				{
-					throw new NullReferenceException("Impossible d'interpréter le fichier " + sCmdLine);
+					throw new NullReferenceException("Impossible d'interpréter le fichier " + sNomRef);
 				}
 
 				//13. Création colonne clé unique.
@@ -1466,10 +1466,10 @@ namespace FICHSUP_PSY
 				string colTableName = "extension";
 				colPK[0] = tabFicIn.Columns[colTableName];
 				tabFicIn.PrimaryKey = colPK;
-				DataRow foundRow = tabFicIn.Rows.Find(findTheseVals);
+				DataRow foundRow = tabFicIn.Rows.Find(sExtension);
 				//Le row qui correspond
 				String exportColSortie = foundRow.ItemArray[iIndexColFormat].ToString();
-				String tableInTrajectoire = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
+				String tpsFichierOutCtl = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
 				
 				int[] tabSizeCham = m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				if (!m_oMet.CreateFolder(sPathAppDir))
@@ -1502,11 +1502,11 @@ namespace FICHSUP_PSY
 				string[] _Periode = m_oMet.TrPeriodeToDate(nIdPeriode, nIdAnnee, null);
 
 				string sql;
-				string sSql = " WHERE "+ findTheseVals + ".FINESSGEO = Config.FINESSG AND "
-					+ findTheseVals + ".FINESSJUR = Config.FINESSJ AND "
-					+ findTheseVals + ".DATEDEBUT = '" + _Periode[0] + "' AND "
-					+ findTheseVals + ".DATEFIN = '" + _Periode[1] + "'";
-				sql = "SELECT "+ findTheseVals + ".* FROM "+ findTheseVals + " ,Config " + sSql;
+				string sSql = " WHERE "+ sExtension + ".FINESSGEO = Config.FINESSG AND "
+					+ sExtension + ".FINESSJUR = Config.FINESSJ AND "
+					+ sExtension + ".DATEDEBUT = '" + _Periode[0] + "' AND "
+					+ sExtension + ".DATEFIN = '" + _Periode[1] + "'";
+				sql = "SELECT "+ sExtension + ".* FROM "+ sExtension + " ,Config " + sSql;
 
 				// Nom du fichier à creer
 				string _Finess = "999999999";
@@ -1546,35 +1546,35 @@ namespace FICHSUP_PSY
 					}
 
 					//9. Remplir le fichier à exporter
-					StreamWriter SWFicsor2 = new StreamWriter(sFicSaveSql, false);
+					StreamWriter SWFicsor = new StreamWriter(sFicSaveSql, false);
 					TotalComptage = -1;
 					//9. Prépare les tables directement en .dat
 					try
 					{
-						fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor2, findTheseVals, sql, 
+						fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor, sExtension, sql, 
 							tabSizeCham, 1);
 					}
 					finally
 					{
-						SWFicsor2.Close();
+						SWFicsor.Close();
 					}
 					TotalComptage = fichier.nblig;
 
 					//	verification tailles du fixe
-					m_oFmt.ControlValidFic(sCmdLine, sFicSaveSql, tableInTrajectoire, pathFichier, 
+					m_oFmt.ControlValidFic(sNomRef, sFicSaveSql, tpsFichierOutCtl, pathFichier, 
 						sFicSaveResult, out iNbLu, out iNbOK, out iNbKO);
-					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tableInTrajectoire, sPathApplication,
-						sep, iPosRefErr, iPosRefFmt, sCmdLine, Champ, 
+					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierOutCtl, sPathLog,
+						sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
 						iNbLu, iNbOK, iNbKO, bReplace);
 
 					//6. effacement des fichiers intermédiaires
 					File.Delete(sFicSaveSql);
 
-                    File.Delete(tableInTrajectoire);
+                    File.Delete(tpsFichierOutCtl);
 
 					if (iNbKO > 0)
 					{
-						Util.OuvrirDocument(sPathApplication).WaitForExit();
+						Util.OuvrirDocument(sPathLog).WaitForExit();
 						if (MessageBox.Show("Des erreurs ont été détectées, voulez-vous quand même exporter?", "Exportation du fichier " + foundRow.ItemArray[iIndexColNomFic], 
 							MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 						{
@@ -1623,10 +1623,10 @@ namespace FICHSUP_PSY
 		
 		private void mnuManuel_Click(object o, EventArgs e)
 		{
-			string COMPLETE_PATH_TO_FILE = sPathWorkApp + ConfigurationManager.AppSettings["doc"];
+			string sPathDoc = sPathWorkApp + ConfigurationManager.AppSettings["doc"];
 			try
 			{
-				Process lProcess = Util.OuvrirDocument(COMPLETE_PATH_TO_FILE);
+				Process lProcess = Util.OuvrirDocument(sPathDoc);
                 lProcess.WaitForExit();
 			}
 			catch(Exception exc)
@@ -1680,11 +1680,11 @@ namespace FICHSUP_PSY
 		private void InitListeFichiers()
 		{
 			//Remplit la liste
-			string sPathSesatExe = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
+			string sPathRefLstFic = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
 			string sLibColFicIn = "fichier";
 			string sLibColFicExt = "extension";
 			string sLibColFicLib = "libelle";
-			cmbListFic = (ComboBox)m_oMet.LoadRef(cmbListFic, sPathSesatExe, sLibColFicIn, 
+			cmbListFic = (ComboBox)m_oMet.LoadRef(cmbListFic, sPathRefLstFic, sLibColFicIn, 
 				sLibColFicExt, sLibColFicLib, null);
 			if (cmbListFic == null) 
 			{
