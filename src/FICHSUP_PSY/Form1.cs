@@ -81,7 +81,7 @@ namespace FICHSUP_PSY
         private EPOPClientConfiguration epopClientConfiguration = null;
         private MenuItem mnuManuel;
         private MenuItem mnuApropos;
-        private string fichierMsg = "";
+        private string sVersion = "";
 
 		/// <summary>
 		/// Libérer les ressources utilisées.
@@ -616,8 +616,8 @@ namespace FICHSUP_PSY
 
 			try 
 			{
-				string fichierMsg2;
-				string[] tabListFile = this.LireConfiguration(out fichierMsg, out fichierMsg2);
+				string sSignature;
+				string[] tabListFile = this.LireConfiguration(out sVersion, out sSignature);
 				// Si le message de signature n'est pas valide
 				if (tabListFile == null)
 				{
@@ -625,7 +625,7 @@ namespace FICHSUP_PSY
 					return;
 				}
 				// Sinon on teste ses signatures
-				if (!VerifierSignature(tabListFile, fichierMsg2))
+				if (!VerifierSignature(tabListFile, sSignature))
 				{
 					Application.Exit();
 					return;
@@ -659,7 +659,7 @@ namespace FICHSUP_PSY
 				//10 Remplit la combo box des fichiers
 				InitListeFichiers();
 
-				AfficherTitre(fichierMsg);
+				AfficherTitre(sVersion);
 			}
             catch (ConfigurationException exConfig)
             {
@@ -712,7 +712,7 @@ namespace FICHSUP_PSY
 					//12.Met à jour la base de données
 					m_oTrtBD.CopieDataToBDD("FINESSJ", txtFINESSJ.Text);
 					//13.Met à jour le titre de l'application		
-					this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+					this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 				}
 			}
 			catch(FormatException FException)
@@ -721,7 +721,7 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("FINESSJ", "");
 				//13.Met à jour le titre de l'application		
-				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg); }
+				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion); }
 				catch (NullReferenceException) { }
 				MessageBox.Show(
 					FException.GetBaseException().GetType() + " : " +
@@ -762,7 +762,7 @@ namespace FICHSUP_PSY
 					//12.Met à jour la base de données
 					m_oTrtBD.CopieDataToBDD("FINESSG", txtFINESSG.Text);
 					//13.Met à jour le titre de l'application		
-					this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+					this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 				}
 			}
 			catch(FormatException FException)
@@ -771,7 +771,7 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("FINESSG", "");
 				//13.Met à jour le titre de l'application		
-				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg); }
+				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion); }
 				catch (NullReferenceException) { }
 				MessageBox.Show(
 					FException.GetBaseException().GetType() + " : " +
@@ -804,7 +804,7 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Periode", cmbPeriode.SelectedIndex.ToString());
 				//13.Met à jour le titre de l'application		
-				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
 			{
@@ -831,7 +831,7 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Annee", cmbAnnee.Text);
 				//13.Met à jour le titre de l'application		
-				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
 			{
@@ -858,7 +858,7 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Statut", "DGF");
 				//13.Met à jour le titre de l'application		
-				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
 			{
@@ -885,7 +885,7 @@ namespace FICHSUP_PSY
 				//12.Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Statut", "OQN");
 				//13.Met à jour le titre de l'application		
-				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), fichierMsg);
+				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
 			{
@@ -1695,12 +1695,12 @@ namespace FICHSUP_PSY
 		/// <summary>
 		/// Lit la configuration et vérifie la présence des fichiers obligatoires
 		/// </summary>
-		/// <param name="fichierMsg"></param>
-		/// <param name="fichierMsg2"></param>
+		/// <param name="sVersion"></param>
+		/// <param name="sSignature"></param>
 		/// <returns></returns>
-		private string[] LireConfiguration(out string fichierMsg, out string fichierMsg2)
+		private string[] LireConfiguration(out string sVersion, out string sSignature)
 		{
-            string[] tabListFile = m_oMet.InfoCfg(sPathWorkApp, out fichierMsg, out fichierMsg2, this.sPathApp + ConfigurationManager.AppSettings["cfg"]);
+            string[] tabListFile = m_oMet.InfoCfg(sPathWorkApp, out sVersion, out sSignature, this.sPathApp + ConfigurationManager.AppSettings["cfg"]);
 			if (tabListFile == null)
 			{
 				MessageBox.Show("L'application a rencontré une erreur. Elle ne peut pas démarrer.");
@@ -1723,22 +1723,22 @@ namespace FICHSUP_PSY
 		/// Vérifie que la signature calculée des fichiers est égale à la signature attendue
 		/// </summary>
 		/// <param name="tabListFile"></param>
-		/// <param name="fichierMsg2"></param>
+		/// <param name="sSignature"></param>
 		/// <returns></returns>
-		private bool VerifierSignature(string[] tabListFile, string fichierMsg2)
+		private bool VerifierSignature(string[] tabListFile, string sSignature)
 		{
 			if (tabListFile == null)
 			{
 				throw new NullReferenceException("fichier de configuration invalide");
 			}
-			if (fichierMsg2 == null)
+			if (sSignature == null)
 			{
 				throw new NullReferenceException("signature invalide");
 			}
 			// Startup is refused unless the checksum of every configuration-listed file equals the
 			// expected signature read from the configuration.
 			string tmpCtrlSum = ControlIntegrite.CalculVersion(tabListFile);
-			if (tmpCtrlSum != fichierMsg2)
+			if (tmpCtrlSum != sSignature)
 			{
 				this.Visible = false;
 				MessageBox.Show("Erreur de configuration : les fichiers systèmes sont corrompus.", "FICHSUP");
@@ -1750,8 +1750,8 @@ namespace FICHSUP_PSY
 		/// <summary>
 		/// Affiche le titre de la fenetre
 		/// </summary>
-		/// <param name="fichierMsg"></param>
-		private void AfficherTitre(string fichierMsg)
+		/// <param name="sVersion"></param>
+		private void AfficherTitre(string sVersion)
 		{
 			string strFinessGeog = this.m_oTrtBD.RechBDDParamByNom("FINESSG");
 			string strFinessJur = this.m_oTrtBD.RechBDDParamByNom("FINESSJ");
@@ -1768,7 +1768,7 @@ namespace FICHSUP_PSY
 				FINESSPSY = strFinessGeog;
 			}
 
-			this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, strPeriode, strAnnee, fichierMsg);
+			this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, strPeriode, strAnnee, sVersion);
 		}
 
 		/// <summary>
@@ -1857,10 +1857,10 @@ namespace FICHSUP_PSY
 			tabFileSource[0] = sPathFichierInput;
 			String sNomAppli = System.Windows.Forms.Application.ProductName + " " + System.Windows.Forms.Application.ProductVersion.Substring(0, System.Windows.Forms.Application.ProductVersion.LastIndexOf("."));
 			string sSignatureCfg;
-			// This reloads the configuration and also overwrites the fichierMsg field used in
+			// This reloads the configuration and also overwrites the sVersion field used in
 			// window titles. If a listed file is missing, it shows a message and the signature
 			// step is aborted.
-			string[] tabListFileCalcul = this.LireConfiguration(out fichierMsg, out sSignatureCfg);
+			string[] tabListFileCalcul = this.LireConfiguration(out sVersion, out sSignatureCfg);
 			if (tabListFileCalcul == null)
 			{
 				throw new NullReferenceException("Impossible de calculer la signature du panier.");
@@ -1880,7 +1880,7 @@ namespace FICHSUP_PSY
             // The application signature covers the configuration-listed files plus the fixed DLL
             // and EXE list, in that order. Changing either list or its order changes the signature
             // that is sent.
-            string sSigntaureApp = ControlIntegrite.CalculVersion(tabListFile);
+            string sSignatureApp = ControlIntegrite.CalculVersion(tabListFile);
 			string sFINESSG = "FINESSG";
 			string sFINESSJ = "FINESSJ";
 			string sPeriode = "Periode";
@@ -1915,7 +1915,7 @@ namespace FICHSUP_PSY
 			// The archive period follows the same rule as the file name, index times 3, so both
 			// must stay in step or the archive metadata will not match its file name.
 			pArch.Periode = Convert.ToString(Convert.ToInt32(sPeriode1) * 3);
-			pArch.SignatureApplicationGeneratrice = sSigntaureApp;
+			pArch.SignatureApplicationGeneratrice = sSignatureApp;
 			pArch.TypeArchive = stypeTt;
 			// The archive ID is the checksum of the data file followed by the archive type, so two
 			// exports of identical data of the same type get the same ID.

@@ -159,12 +159,12 @@ namespace nsApropos
 		{
 			FileInfo fi = new FileInfo(Application.ExecutablePath);
 			string sVersion;
-			string sDateMaj;
+			string sSignature;
 
 
-			// Version and update date are read from the file named by the "cfg" setting, appended
+			// Version and signature are read from the file named by the "cfg" setting, appended
 			// to the executable's folder.
-			metier.InfoCfg(_sPathIni, out sVersion, out sDateMaj,fi.DirectoryName + ConfigurationManager.AppSettings["cfg"]);
+			metier.InfoCfg(_sPathIni, out sVersion, out sSignature,fi.DirectoryName + ConfigurationManager.AppSettings["cfg"]);
 
 			lbRef.Text = "Pour tout problème concernant ce logiciel, veuillez contacter le support technique de l'QUATEVIA par téléphone au 01 23 45 67 89 ou par courrier electronique à: support@editeur.example";
 								  

@@ -56,10 +56,10 @@ namespace FICHSUP_PSY.Classe
             _oAccesBD = new AccesBD();
             _oTrtBD = new DatabaseOperations( _oAccesBD);
             _oMet = new CMetier(_oAccesBD);
-            string _CfgFileName; 
+            string sSignature; 
             // The config file is always read from the application folder, even when a working
             // folder is set.
-            _oMet.InfoCfg(_PathApplication, out _Version, out _CfgFileName, _PathApplication
+            _oMet.InfoCfg(_PathApplication, out _Version, out sSignature, _PathApplication
                         + ConfigurationManager.AppSettings["cfg"]);
         }
 
