@@ -543,98 +543,98 @@ namespace FICHSUP_PSY.BDD
                             + iCountAfter + " enregistrement(s) importé(s) après regroupement par actes");
        }
 
-		private string GroupByTableRequest(string[] monchamp, int milaille, string montable, int milayer)	
+		private string GroupByTableRequest(string[] tChamps, int iTaille, string sNomTable, int iIndiceChampBegin)	
 		{		
-			string sprequ =  "SELECT " ;
+			string sRequete =  "SELECT " ;
 
 			// Index 0 of the field list is skipped, and only the first iTaille-1 fields are
-			// emitted. For example, with milaille = 14 and milayer = 10, fields 1 to 9 are
+			// emitted. For example, with iTaille = 14 and iIndiceChampBegin = 10, fields 1 to 9 are
 			// selected as they are and fields 10 to 13 are selected as SUM(x) AS sx.
-			for (int i=1;i<milaille;i++){
+			for (int i=1;i<iTaille;i++){
 				if(i>1)
-					sprequ+=",";
-				if(i<milayer)
-					sprequ+=monchamp[i];
+					sRequete+=",";
+				if(i<iIndiceChampBegin)
+					sRequete+=tChamps[i];
 				else
-					sprequ+="SUM(" + monchamp[i] + ") AS s"+monchamp[i];					
+					sRequete+="SUM(" + tChamps[i] + ") AS s"+tChamps[i];					
 			}						
 			// Nb counts the rows merged into each group. A value above 1 is what later marks a
 			// duplicate act in the log.
-			sprequ+=",Count(*) AS Nb";
+			sRequete+=",Count(*) AS Nb";
 
-			sprequ = sprequ + " INTO Tmp FROM " + montable + " GROUP BY " ;
+			sRequete = sRequete + " INTO Tmp FROM " + sNomTable + " GROUP BY " ;
 
-			// The GROUP BY list must hold exactly the non-aggregated fields 1 to milayer-1 of the
-			// SELECT, or Jet rejects the query.
-			for (int i=1;i<milayer;i++)
+			// The GROUP BY list must hold exactly the non-aggregated fields 1 to
+			// iIndiceChampBegin-1 of the SELECT, or Jet rejects the query.
+			for (int i=1;i<iIndiceChampBegin;i++)
 			{
 				if(i>1)
-					sprequ+=",";
-				sprequ+=monchamp[i];
+					sRequete+=",";
+				sRequete+=tChamps[i];
 			}
-			return sprequ; 
+			return sRequete; 
 		}
 
-		private string CapSumRequest(string monch, int milayer)
+		private string CapSumRequest(string sNomChamp, int iTaille)
 		{
-			string sprequ;
+			string sRequete;
 			char c='9';
 
-			sprequ = "UPDATE tmp ";
+			sRequete = "UPDATE tmp ";
 			// The summed value is capped at the largest number that fits the field width, which is
-			// milayer nines. For a width of 4 the cap is 9999, so a sum of 12000 is written as
+			// iTaille nines. For a width of 4 the cap is 9999, so a sum of 12000 is written as
 			// 9999 and the total still fits the fixed-width format.
-			sprequ+="SET s"+monch+" = "+c.ToString().PadRight(milayer,c);
-			sprequ+=" WHERE ";
-			sprequ+="s"+monch+" > "+c.ToString().PadRight(milayer,c);
+			sRequete+="SET s"+sNomChamp+" = "+c.ToString().PadRight(iTaille,c);
+			sRequete+=" WHERE ";
+			sRequete+="s"+sNomChamp+" > "+c.ToString().PadRight(iTaille,c);
 
-			return sprequ;
+			return sRequete;
 		}
 
-		private string InsertGroupedRequest(string montable, int milaille,string[] monchamp, int milayer)
+		private string InsertGroupedRequest(string sNomTable, int iNbCol,string[] tChamps, int iIndiceChampBegin)
 		{
 			// No column list is given, so the values are matched to the destination columns by
 			// position. The order must therefore follow the reference format from field 1 onward,
 			// with each sx aliased back to its original name.
-			string r = "INSERT INTO " + montable + " SELECT " ;
+			string sRequete = "INSERT INTO " + sNomTable + " SELECT " ;
 	
-			// milaille here is the source table's column count, not the format row count used by
+			// iNbCol here is the source table's column count, not the format row count used by
 			// GroupByTableRequest. The two must agree, or the INSERT refers to sx columns that Tmp
 			// does not have.
-			for(int i=1;i<milaille;i++)
+			for(int i=1;i<iNbCol;i++)
 			{
 				if(i>1)
-					r+=",";
-				if(i<milayer)
-					r+=monchamp[i];
+					sRequete+=",";
+				if(i<iIndiceChampBegin)
+					sRequete+=tChamps[i];
 				else
-					r+="s"+monchamp[i] + " AS " + monchamp[i];
+					sRequete+="s"+tChamps[i] + " AS " + tChamps[i];
 			}
-			r+=" FROM Tmp";
-			return r; 
+			sRequete+=" FROM Tmp";
+			return sRequete; 
 		}
 
-		private void WriteLogDoublon(string of, string sNomTableDest, DataTable d)
+		private void WriteLogDoublon(string sNomLog, string sNomTableDest, DataTable dDoublon)
 		{
-			moMetier.EcritFichierLog(of,false,true,"----------------------------------------------------------");
-			moMetier.EcritFichierLog(of,false,true,"Regroupement des actes");
-			moMetier.EcritFichierLog(of,true ,true,"");
-			moMetier.EcritFichierLog(of,false,true,"----------------------------------------------------------");
-			moMetier.EcritFichierLog(of,false,true,"ATTENTION : Plusieurs actes identiques ont été trouvées dans le fichier "+sNomTableDest+" importé. ");
-			moMetier.EcritFichierLog(of,false,true,"");
-			moMetier.EcritFichierLog(of,false,true,"- les valeurs des champs autres que les lettre-clés ont été sommées");
-			moMetier.EcritFichierLog(of,false,true,"");
-			moMetier.EcritFichierLog(of,false,true,"Voici la liste des actes concernés :");
+			moMetier.EcritFichierLog(sNomLog,false,true,"----------------------------------------------------------");
+			moMetier.EcritFichierLog(sNomLog,false,true,"Regroupement des actes");
+			moMetier.EcritFichierLog(sNomLog,true ,true,"");
+			moMetier.EcritFichierLog(sNomLog,false,true,"----------------------------------------------------------");
+			moMetier.EcritFichierLog(sNomLog,false,true,"ATTENTION : Plusieurs actes identiques ont été trouvées dans le fichier "+sNomTableDest+" importé. ");
+			moMetier.EcritFichierLog(sNomLog,false,true,"");
+			moMetier.EcritFichierLog(sNomLog,false,true,"- les valeurs des champs autres que les lettre-clés ont été sommées");
+			moMetier.EcritFichierLog(sNomLog,false,true,"");
+			moMetier.EcritFichierLog(sNomLog,false,true,"Voici la liste des actes concernés :");
 	
 			// Detail lines are written only for this one destination table name. For any other
 			// table the log ends at the heading.
 			if (sNomTableDest == "aaa")		
-				for(int i=0 ; i < d.Rows.Count ; i++)
-					moMetier.EcritFichierLog(of, false, true, "- [Nature de l'acte : " + d.Rows[i]["NATURACT"] + "]" 
-						+ "[Lieu de l'acte : " + d.Rows[i]["LIEUACT"]
-						+ "][N° de secteur : " + d.Rows[i]["NOSECTEUR"]
-						+ "][Catégorie professionnelle de l'intervenant : " + d.Rows[i]["CATPROFINT"]						
-						+ "], nb d'occurences trouvées : "+ d.Rows[i]["Nb"]);			
+				for(int i=0 ; i < dDoublon.Rows.Count ; i++)
+					moMetier.EcritFichierLog(sNomLog, false, true, "- [Nature de l'acte : " + dDoublon.Rows[i]["NATURACT"] + "]" 
+						+ "[Lieu de l'acte : " + dDoublon.Rows[i]["LIEUACT"]
+						+ "][N° de secteur : " + dDoublon.Rows[i]["NOSECTEUR"]
+						+ "][Catégorie professionnelle de l'intervenant : " + dDoublon.Rows[i]["CATPROFINT"]						
+						+ "], nb d'occurences trouvées : "+ dDoublon.Rows[i]["Nb"]);			
 		}
 
         //**************************************************************************
