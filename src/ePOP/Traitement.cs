@@ -458,15 +458,15 @@ namespace ePOP
             XmlTextReader reader = new XmlTextReader(sr);
             reader.XmlResolver = null;
 
-            DecryptXml[] ttbRef = new DecryptXml[nblg];
-            int I = 0;//niveau XML
-            int J = 0;//sous JJJ
-            int k;//int
-            int l;//int
-            bool m;//Bool
-            bool auto = false;
-            string ns = "";
-            string nse = "";
+            DecryptXml[] tabElem = new DecryptXml[nblg];
+            int niveau = 0;
+            int compteur = 0;
+            int decalage;
+            int position;
+            bool continuer;
+            bool ignorer = false;
+            string dernierFerme = "";
+            string elemRepete = "";
 
             try
             {
@@ -475,81 +475,81 @@ namespace ePOP
                     switch (reader.NodeType)
                     {
                         case XmlNodeType.Element:
-                            if (reader.Name != "" & !auto)
+                            if (reader.Name != "" & !ignorer)
                             {
                                 // An element that opens with the same name as the element just
                                 // closed is a repeat: it and its content are skipped until its own
                                 // end tag. As a result, <a><b>1</b><b>2</b></a> records a and b
                                 // once each. A repeated empty element (<b/>) has no end tag and is
                                 // simply passed over.
-                                if (reader.Name == ns)
+                                if (reader.Name == dernierFerme)
                                 {
-                                    auto = !reader.IsEmptyElement;
-                                    nse = ns;
+                                    ignorer = !reader.IsEmptyElement;
+                                    elemRepete = dernierFerme;
                                 }
                                 else
                                 {
                                     bool vide = reader.IsEmptyElement;
-                                    ttbRef[J] = new DecryptXml();
-                                    ttbRef[J].Index = I;
-                                    ttbRef[J].Nom = reader.Name;
-                                    int indatt = 0;
-                                    ttbRef[J].Attributs = "";
+                                    tabElem[compteur] = new DecryptXml();
+                                    tabElem[compteur].Index = niveau;
+                                    tabElem[compteur].Nom = reader.Name;
+                                    int nbAttributs = 0;
+                                    tabElem[compteur].Attributs = "";
                                     while (reader.MoveToNextAttribute())
                                     {
-                                        if (indatt != 0) ttbRef[J].Attributs = ttbRef[J].Attributs + ";";
-                                        ttbRef[J].Attributs = ttbRef[J].Attributs + reader.Name;
-                                        indatt++;
+                                        if (nbAttributs != 0) tabElem[compteur].Attributs = tabElem[compteur].Attributs + ";";
+                                        tabElem[compteur].Attributs = tabElem[compteur].Attributs + reader.Name;
+                                        nbAttributs++;
                                     }
                                     // A top-level element becomes "Base0" with an empty container.
                                     // The empty string, unlike null, marks the row where the
                                     // parent search below stops.
-                                    if (I == 0)
+                                    if (niveau == 0)
                                     {
-                                        ttbRef[J].Type = "Base" + ttbRef[J].Index;
-                                        ttbRef[J].Conteneur = "";
+                                        tabElem[compteur].Type = "Base" + tabElem[compteur].Index;
+                                        tabElem[compteur].Conteneur = "";
                                     }
 
-                                    I++;
+                                    niveau++;
                                     // An empty element (<b/>) gets no end tag: it is closed here.
                                     if (vide)
                                     {
-                                        ns = ttbRef[J].Nom;
-                                        I--;
+                                        dernierFerme = tabElem[compteur].Nom;
+                                        niveau--;
                                     }
-                                    J++;
+                                    compteur++;
                                 }
                             }
                             break;
                         case XmlNodeType.Text:
-                            if (!auto)
+                            if (!ignorer)
                             {
                                 // Text marks its element as a field, then walks back to link rows
                                 // to their parents. In <r><t><c>x</c></t></r>, c becomes Champ2
                                 // with container t, t becomes Table1 with container r, and the
                                 // walk stops at r because r already has a container.
-                                ttbRef[J - 1].Type = "Champ" + ttbRef[J - 1].Index;
-                                k = 1;
-                                l = 1;
+                                tabElem[compteur - 1].Type = "Champ" + tabElem[compteur - 1].Index;
+                                decalage = 1;
+                                position = 1;
 
-                                m = true;
-                                while (m)
+                                continuer = true;
+                                while (continuer)
                                 {
-                                    if (Convert.ToInt32(ttbRef[J - l - k].Index) == Convert.ToInt32(ttbRef[J - l].Index) - 1)
+                                    if (Convert.ToInt32(tabElem[compteur - position - decalage].Index) == Convert.ToInt32(tabElem[compteur - position].Index) - 1)
                                     {
-                                        ttbRef[J - l].Conteneur = ttbRef[J - l - k].Nom;
-                                        if (ttbRef[J - l].Type == null) ttbRef[J - l].Type = "Table" + ttbRef[J - l].Index;
+                                        tabElem[compteur - position].Conteneur = tabElem[compteur - position - decalage].Nom;
+                                        if (tabElem[compteur - position].Type == null) tabElem[compteur - position].Type = "Table" + tabElem[compteur - position].Index;
                                         // The walk stops at a parent that already has a container;
                                         // otherwise it moves one row earlier and searches again.
-                                        if (ttbRef[J - l - k].Conteneur != null) m = false;
+                                        if (tabElem[compteur - position - decalage].Conteneur != null) continuer = false;
                                         else
                                         {
-                                            l++;
-                                            k = 1;
+                                            position++;
+                                            decalage = 1;
                                         }
                                     }
                                     else
-                                        k++;
+                                        decalage++;
                                 }
 
                             }
@@ -560,14 +560,14 @@ namespace ePOP
                             {
                                 // End tags inside a skipped repeat leave the depth alone, since
                                 // their start tags did not raise it.
-                                if (auto)
+                                if (ignorer)
                                 {
-                                    if (nse == reader.Name) auto = false;
+                                    if (elemRepete == reader.Name) ignorer = false;
                                 }
-                                else I--;
+                                else niveau--;
                                 // The name is kept so the next opening element can be recognised
                                 // as a repeat.
-                                ns = reader.Name;
+                                dernierFerme = reader.Name;
                             }
                             break;
                         case XmlNodeType.Attribute:
@@ -586,7 +586,7 @@ namespace ePOP
             }
 
             // When nblg exceeds the number of recorded elements, the trailing rows stay null.
-            return ttbRef;
+            return tabElem;
         }
 
 
