@@ -535,7 +535,7 @@ namespace ePOP
                                 continuer = true;
                                 while (continuer)
                                 {
-                                    if (Convert.ToInt32(tabElem[compteur - position - decalage].Index) == Convert.ToInt32(tabElem[compteur - position].Index) - 1)
+                                    if (tabElem[compteur - position - decalage].Index == tabElem[compteur - position].Index - 1)
                                     {
                                         tabElem[compteur - position].Conteneur = tabElem[compteur - position - decalage].Nom;
                                         if (tabElem[compteur - position].Type == null) tabElem[compteur - position].Type = "Table" + tabElem[compteur - position].Index;

@@ -291,7 +291,7 @@ namespace FICHSUP.Fichiers
                                     // reached, so only ancestors not yet linked are filled. A text
                                     // node with no such parent above it runs the index out of
                                     // range and the catch returns null.
-                                    if (Convert.ToInt32(tabElem[compteur - position - decalage].Index) == (Convert.ToInt32(tabElem[compteur - position].Index) - 1))
+                                    if (tabElem[compteur - position - decalage].Index == (tabElem[compteur - position].Index - 1))
                                     {
                                         tabElem[compteur - position].Conteneur = tabElem[compteur - position - decalage].NomElem;
                                         // A parent already typed keeps its type, so the root stays

@@ -115,7 +115,7 @@ namespace FICHSUP_PSY.Interface_graphique
 				throw new NullReferenceException("Impossible d'interpréter le fichier "+ sNomRefFic) ;
 			}
 
-			this.iNumcolRecupHisto =(int) m_CMetier.RechIndexTable(dtRef,iPosNomTable,sNomTable) ;
+			this.iNumcolRecupHisto = m_CMetier.RechIndexTable(dtRef,iPosNomTable,sNomTable) ;
 
 			// AffParam must return at least three parts separated by ';': the legal FINESS, the
 			// geographic FINESS and the period, in that order.
