@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Configuration;
 using System.Data;
-using System.Runtime.CompilerServices;
 
 using QUATEVIA.API.PP.UTILS.BD;
 using FICHSUP_PSY.Format;
@@ -62,7 +61,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		#region Contruction et Destruction de la fenêtre
 		
 		//constructeur
-		[MethodImpl(MethodImplOptions.NoInlining)]  public ISaisie(string sPathApp,string[] sListKeys,string sNomTable,string sTrimestre,string sAnnee,
+		public ISaisie(string sPathApp,string[] sListKeys,string sNomTable,string sTrimestre,string sAnnee,
 			         string sFinessG,string sFinessJ,string sNomRef,string sNomTableRef,string sNomRefFic,string sNomTableRefFic,int iPosTyp)
 		{
 			//
@@ -140,7 +139,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		/// <summary>
 		/// Nettoyage des ressources utilisées.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]  protected override void Dispose( bool disposing )
+		protected override void Dispose( bool disposing )
 		{
 			if( disposing )
 			{
@@ -157,7 +156,6 @@ namespace FICHSUP_PSY.Interface_graphique
 		/// Méthode requise pour la prise en charge du concepteur - ne modifiez pas
 		/// le contenu de cette méthode avec l'éditeur de codes.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeComponent()
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(ISaisie));
@@ -273,7 +271,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		#endregion
 
 		//Btn quitter
-		[MethodImpl(MethodImplOptions.NoInlining)]  private void btnClose_Click(object sender, System.EventArgs e)
+		private void btnClose_Click(object sender, System.EventArgs e)
 		{
 			Close();
 		}
@@ -285,7 +283,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[MethodImpl(MethodImplOptions.NoInlining)]  private void btnNew_Click(object sender, System.EventArgs e)
+		private void btnNew_Click(object sender, System.EventArgs e)
 		{
 			
 			FormatReader fmt = new FormatReader() ;
@@ -334,7 +332,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[MethodImpl(MethodImplOptions.NoInlining)]  private void btnUpdate_Click(object sender, System.EventArgs e)
+		private void btnUpdate_Click(object sender, System.EventArgs e)
 		{
 		
 			FormatReader fmt = new FormatReader() ;
@@ -409,7 +407,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		[MethodImpl(MethodImplOptions.NoInlining)]  private void btnDelete_Click(object sender, System.EventArgs e)
+		private void btnDelete_Click(object sender, System.EventArgs e)
 		{
 			
 			FormatReader fmt = new FormatReader() ;
@@ -474,7 +472,7 @@ namespace FICHSUP_PSY.Interface_graphique
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]  public DataTable RecupBase(string sPathApp,string sNomTable,string[] sDate,string sNomRefFic,string sNomTableRefFic,string sNomRef,
+		public DataTable RecupBase(string sPathApp,string sNomTable,string[] sDate,string sNomRefFic,string sNomTableRefFic,string sNomRef,
 				string sNomTableRef,int[] numcol,int iIndexFic,int iPosTyp,string sNomKey)
 		{
 
@@ -517,7 +515,7 @@ namespace FICHSUP_PSY.Interface_graphique
 		/// </summary>
 		/// <param name="TypeTrt"></param>
 		/// <returns></returns>
-		[MethodImpl(MethodImplOptions.NoInlining)]  public bool OuvrirFenSaisie(eRetourTrt TypeTrt)
+		public bool OuvrirFenSaisie(eRetourTrt TypeTrt)
 		{
 			string sIdentifiant = null ;
 			int iCurrentRowIndex;
