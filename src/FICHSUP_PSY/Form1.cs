@@ -631,32 +631,32 @@ namespace FICHSUP_PSY
 					return;
 				}
 				
-				//1 Default
+				//Default
 				grpImport.Enabled = true;
 				grpSaisie.Enabled = false;
 
-				//3 Remplit la liste de la période
+				//Remplit la liste de la période
 				InitPeriode();
 						
-				//4 Remplit la liste de l'année
+				//Remplit la liste de l'année
 				InitAnnee();
 
-				//5 Remplit FINESSJ
+				//Remplit FINESSJ
 				InitFinessJ();
 						
-				//6 Remplit FINESSG
+				//Remplit FINESSG
 				InitFinessG();
 						
-				//7 Sélectionne la période
+				//Sélectionne la période
 				SelectionnerPeriode();
 				
-				//8 Sélectionne l'année
+				//Sélectionne l'année
 				SelectionnerAnnee();
 
-				//9 Sélectionne le statut
+				//Sélectionne le statut
 				SelectionnerStatut();
 				
-				//10 Remplit la combo box des fichiers
+				//Remplit la combo box des fichiers
 				InitListeFichiers();
 
 				AfficherTitre(sVersion);
@@ -709,18 +709,18 @@ namespace FICHSUP_PSY
 				// database.
 				if (m_oFmt.VerifFmtFiness(txtFINESSJ.Text))
 				{
-					//12.Met à jour la base de données
+					//Met à jour la base de données
 					m_oTrtBD.CopieDataToBDD("FINESSJ", txtFINESSJ.Text);
-					//13.Met à jour le titre de l'application		
+					//Met à jour le titre de l'application		
 					this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 				}
 			}
 			catch(FormatException FException)
 			{
 				txtFINESSJ.Text = "";
-				//12.Met à jour la base de données
+				//Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("FINESSJ", "");
-				//13.Met à jour le titre de l'application		
+				//Met à jour le titre de l'application		
 				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion); }
 				catch (NullReferenceException) { }
 				MessageBox.Show(
@@ -759,18 +759,18 @@ namespace FICHSUP_PSY
 			{
 				if (m_oFmt.VerifFmtFiness(txtFINESSG.Text))
 				{
-					//12.Met à jour la base de données
+					//Met à jour la base de données
 					m_oTrtBD.CopieDataToBDD("FINESSG", txtFINESSG.Text);
-					//13.Met à jour le titre de l'application		
+					//Met à jour le titre de l'application		
 					this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 				}
 			}
 			catch(FormatException FException)
 			{
 				txtFINESSG.Text = "";
-				//12.Met à jour la base de données
+				//Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("FINESSG", "");
-				//13.Met à jour le titre de l'application		
+				//Met à jour le titre de l'application		
 				try { this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion); }
 				catch (NullReferenceException) { }
 				MessageBox.Show(
@@ -801,9 +801,9 @@ namespace FICHSUP_PSY
 			}
 			try 
 			{
-				//12.Met à jour la base de données
+				//Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Periode", cmbPeriode.SelectedIndex.ToString());
-				//13.Met à jour le titre de l'application		
+				//Met à jour le titre de l'application		
 				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
@@ -828,9 +828,9 @@ namespace FICHSUP_PSY
 			}
 			try 
 			{
-				//12.Met à jour la base de données
+				//Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Annee", cmbAnnee.Text);
-				//13.Met à jour le titre de l'application		
+				//Met à jour le titre de l'application		
 				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
@@ -855,9 +855,9 @@ namespace FICHSUP_PSY
 			}
 			try 
 			{
-				//12.Met à jour la base de données
+				//Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Statut", "DGF");
-				//13.Met à jour le titre de l'application		
+				//Met à jour le titre de l'application		
 				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
@@ -882,9 +882,9 @@ namespace FICHSUP_PSY
 			}
 			try 
 			{
-				//12.Met à jour la base de données
+				//Met à jour la base de données
 				m_oTrtBD.CopieDataToBDD("Statut", "OQN");
-				//13.Met à jour le titre de l'application		
+				//Met à jour le titre de l'application		
 				this.Text = m_oMet.EcritTitre(Application.ProductName, FINESSPSY, cmbPeriode.SelectedValue.ToString(), cmbAnnee.SelectedValue.ToString(), sVersion);
 			}
 			catch(Exception RException)
@@ -952,7 +952,7 @@ namespace FICHSUP_PSY
 					throw new Exception("Veuillez saisir le N° FINESS Géographique." + Environment.NewLine + FException.Message);
 				}
 
-				//4.Remplir le tableau avec le fichier xml
+				//Remplir le tableau avec le fichier xml
 				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathRefLstFic, sLibColFicIn);
 				//le nom de la colonne contenant les extensions sera la pk
 				DataColumn[] colPK = new DataColumn[1];
@@ -960,7 +960,7 @@ namespace FICHSUP_PSY
 				// selected file type. Duplicate extensions in the XML make this assignment throw.
 				colPK[0] = tabFicIn.Columns[sLibColNomTable];
 				tabFicIn.PrimaryKey = colPK;
-				//5. Récupére le fichier à traiter
+				//Récupére le fichier à traiter
 				string sExtension = cmbListFic.SelectedValue.ToString();// Nom du fichier à importer
 				// SelectedValue is null when nothing is selected, so ToString throws before this
 				// test can run. In that case the outer catch reports the error instead of this
@@ -1008,11 +1008,11 @@ namespace FICHSUP_PSY
 				tabChamp[0] = Champ;
 				if (DialogResult.OK == OpenFicImp.ShowDialog()) 
 				{
-					//7. Réinitialise les répertoires de travail
+					//Réinitialise les répertoires de travail
 					this.m_oMet.ReinitDir(sPathWks);
 					this.m_oMet.ReinitDir(sPathLog.Substring(0, sPathLog.LastIndexOf("\\")));
 
-					//10. Numérote les lignes du fichier dans un tmp
+					//Numérote les lignes du fichier dans un tmp
 					string tmpseq = sFicSaveSql + ".seq.txt";
 					// Each line of the chosen file is numbered into a temporary .seq.txt copy, and
 					// every later step reads that copy rather than the original.
@@ -1046,7 +1046,7 @@ namespace FICHSUP_PSY
 						sFicAControler = tmpseq;
 					}
 
-					//20 Vérifier si il n'y a pas de anomalie
+					//Vérifier si il n'y a pas de anomalie
 					m_oFmt.ControlValidFic(sNomRef, sFicAControler, 
 						tpsFichierInCtl, tpsFichierInRtt, refpath, 
 						out iNbLu, out iNbOK, out iNbKO);
@@ -1063,13 +1063,13 @@ namespace FICHSUP_PSY
 							return;
 						}
 					}
-					//23 Import des données dans la base
+					//Import des données dans la base
 					m_oTrtBD.ImportFicBDD(sPathWorkApp, tableInLink, tabFicRtt, tabFicFmt, tabChamp, null);
 
-					//24. Mise à jour des champs null
+					//Mise à jour des champs null
 					m_oTrtBD.MAJChampsNull(sPathWorkApp, tableTmp, sNomRef, Champ, iPosTaillRef, null);
 
-					//25.Réaliser les agrégats spécifiques au RPA
+					//Réaliser les agrégats spécifiques au RPA
 					if (sExtension == "rpa") 
 					{
 						this.m_oTrtBD.AgregRPA(sPathWorkApp, tableTmp);
@@ -1078,14 +1078,14 @@ namespace FICHSUP_PSY
 						sNomRef = this.sPathWorkApp + ConfigurationManager.AppSettings["A01"];
 					}
 
-					//27. mise à jour du champ periode
+					//mise à jour du champ periode
 					m_oTrtBD.MAJPeriode(this.sPathWorkApp, tableTmp, this.cmbPeriode.SelectedValue.ToString(),
 						this.cmbAnnee.SelectedValue.ToString());
 
-					//26 Group by
+					//Group by
 					m_oTrtBD.GroupTable(sPathWorkApp, tableTmp, sExtension, Champ, sNomRef, sPathLog, iPosNomRef, iPosTaillRef);
 
-					//23. Mise a jours des valeurs nobs
+					//Mise a jours des valeurs nobs
 					m_oTrtBD.MAJChampsNull(sPathWorkApp, sExtension, sNomRef, Champ, iPosTaillRef, "NOBS");
 				
 					MessageBox.Show("Importation terminée");
@@ -1185,21 +1185,21 @@ namespace FICHSUP_PSY
 			char sep = '|';
 			try 
 			{
-				//4.Remplir le tableau avec le fichier xml
+				//Remplir le tableau avec le fichier xml
 				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathRefLstFic, sLibColFicIn);
 				if (tabFicIn == null )
 				{
 					throw new NullReferenceException("Impossible d'interpréter le fichier " + sPathRefLstFic);
 				}
 
-				//7. Récupére le fichier à traiter
+				//Récupére le fichier à traiter
 				DataTable tabTableInfo = m_oFmt.ReadXmlToDatatable(sNomRef, Champ);
 				if (tabTableInfo == null )
 				{
 					throw new NullReferenceException("Impossible d'interpréter le fichier " + sNomRef);
 				}
 				
-				//13. Création colonne clé unique.
+				//Création colonne clé unique.
 				string colTableName = "extension";
 				DataColumn[] tabPK = new DataColumn[1];
 				tabPK[0] = tabFicIn.Columns[colTableName];
@@ -1219,7 +1219,7 @@ namespace FICHSUP_PSY
 					throw new Exception("Impossible de créer le dossier ");
 				}
 
-				//2. Nettoyage du répertoire temporaire 
+				//Nettoyage du répertoire temporaire 
 				temp = sPathWorkApp + ConfigurationManager.AppSettings["temp"];
 
 				// The temp folder is deleted and recreated so no archive from an earlier run is
@@ -1234,7 +1234,7 @@ namespace FICHSUP_PSY
 					throw new Exception("Impossible de créer le dossier ");
 				}
 
-				//6.Selection à partir des requêtes SQL des données
+				//Selection à partir des requêtes SQL des données
 				string nIdFinessGeo;
 				string nIdFinessJur;
 				string nIdPeriode;
@@ -1273,10 +1273,10 @@ namespace FICHSUP_PSY
 				string nomFic = String.Concat(_Finess, ".", nIdAnnee, ".", Convert.ToString(Convert.ToInt32(nIdPeriode) * 3));
 				string pathFicsorPrefixe = String.Concat(temp, "\\", nomFic, ".", foundRow.ItemArray[iIndexColType]) ;
 				string pathFicsorPrefixeZip = String.Concat(pathFicsorPrefixe, ".zip");
-				//1.Ouverture du fichier
+				//Ouverture du fichier
 				StreamWriter SWFicsor = new StreamWriter(sFicSaveSql, false);
 				TotalComptage = -1;
-				//9. Prépare les tables directement en .dat
+				//Prépare les tables directement en .dat
 				try
 				{
 					fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor, sExtension, sql, 
@@ -1296,7 +1296,7 @@ namespace FICHSUP_PSY
 					sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
 					iNbLu, iNbOK, iNbKO, bReplace);
 
-				//	6. effacement des fichiers intermédiaires
+				//effacement des fichiers intermédiaires
 				File.Delete(sFicSaveSql);
 
                 File.Delete(tpsFichierOutCtl); 
@@ -1330,7 +1330,7 @@ namespace FICHSUP_PSY
 				}
 				
 				EnvEpop(foundRow.ItemArray[iIndexColType].ToString(), pathFicsorPrefixe, pathFicsorPrefixeZip, foundRow.ItemArray[iIndexColNomFic].ToString());
-				//7. effacement des fichiers intermédiaires
+				//effacement des fichiers intermédiaires
 				File.Delete(pathFicsorPrefixe);
 				// The client configuration is loaded from file on the first send only. Later sends
 				// reuse the cached instance.
@@ -1447,21 +1447,21 @@ namespace FICHSUP_PSY
 			char sep = '|';
 			try 
 			{
-				//4.Remplir le tableau avec le fichier xml
+				//Remplir le tableau avec le fichier xml
 				DataTable tabFicIn = m_oFmt.ReadXmlToDatatable(sPathRefLstFic, sLibColFicIn);
 				if (tabFicIn == null )
 				{
 					throw new NullReferenceException("Impossible d'interpréter le fichier " + sPathRefLstFic);
 				}
 
-				//7. Récupére le fichier à traiter
+				//Récupére le fichier à traiter
 				DataTable tabTableInfo = m_oFmt.ReadXmlToDatatable(sNomRef, Champ);
 				if (tabTableInfo == null)
 				{
 					throw new NullReferenceException("Impossible d'interpréter le fichier " + sNomRef);
 				}
 
-				//13. Création colonne clé unique.
+				//Création colonne clé unique.
 				DataColumn[] colPK = new DataColumn[1];
 				string colTableName = "extension";
 				colPK[0] = tabFicIn.Columns[colTableName];
@@ -1477,7 +1477,7 @@ namespace FICHSUP_PSY
 					throw new Exception("Impossible de créer le dossier ");
 				}
 
-				//2. Nettoyage du répertoire temporaire 
+				//Nettoyage du répertoire temporaire 
 				temp = sPathWorkApp + ConfigurationManager.AppSettings["temp"];
 
 				if (!m_oMet.DeleteFolder(temp))
@@ -1490,7 +1490,7 @@ namespace FICHSUP_PSY
 					throw new Exception("Impossible de créer le dossier ");
 				}
 
-				//6.Selection à partir des requêtes SQL des données
+				//Selection à partir des requêtes SQL des données
 				string nIdFinessGeo;
 				string nIdFinessJur;
 				string nIdPeriode;
@@ -1545,10 +1545,10 @@ namespace FICHSUP_PSY
 						throw new Exception("Vous ne pouvez pas enregistrer le fichier dans ce répertoire ou ses sous-répertoires");
 					}
 
-					//9. Remplir le fichier à exporter
+					//Remplir le fichier à exporter
 					StreamWriter SWFicsor = new StreamWriter(sFicSaveSql, false);
 					TotalComptage = -1;
-					//9. Prépare les tables directement en .dat
+					//Prépare les tables directement en .dat
 					try
 					{
 						fichier.RemplirFichierFixe(sPathWorkApp, SWFicsor, sExtension, sql, 
@@ -1567,7 +1567,7 @@ namespace FICHSUP_PSY
 						sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
 						iNbLu, iNbOK, iNbKO, bReplace);
 
-					//6. effacement des fichiers intermédiaires
+					//effacement des fichiers intermédiaires
 					File.Delete(sFicSaveSql);
 
                     File.Delete(tpsFichierOutCtl);
@@ -1583,7 +1583,7 @@ namespace FICHSUP_PSY
 						}
 					}
 
-					//13. Traitement des anomalies et interprétation
+					//Traitement des anomalies et interprétation
 					if (TotalComptage == -1)
 					{
 						throw new Exception("Le remplissage du fichier ne s'est pas correctement déroulé. Exportation de ce fichier annulée");
@@ -1597,7 +1597,7 @@ namespace FICHSUP_PSY
 
 					EnvEpop(foundRow.ItemArray[iIndexColType].ToString(), pathFichier, pathFichierZip, foundRow.ItemArray[iIndexColNomFic].ToString());
 
-					//14. Archivage du fichier Ambp et des données
+					//Archivage du fichier Ambp et des données
 					File.Delete(pathFichier);
 
 					Basket lBasket = new Basket("");
@@ -1605,7 +1605,7 @@ namespace FICHSUP_PSY
 					// The basket writes its export into the chosen folder. After that the
 					// intermediate zip is deleted, so only the exported output remains.
 					lBasket.Export(sPathAppDir);
-					//10.Suppression Fichier Zip
+					//Suppression Fichier Zip
 
 					File.Delete(pathFichierZip);
 					label7.Text = "Exportation terminée";
@@ -1973,7 +1973,7 @@ namespace FICHSUP_PSY
 		/// <returns></returns>
 		public bool ExpEnvoiEpop(string sNomTt, string sPathEpop)
 		{
-			//		2.Ouverture du fichier .ini
+			//Ouverture du fichier .ini
 			IniFile I = new IniFile(sPathEpop + @"\epop.ini"); 
 			// The name is written into epop.ini before launch because e-POP.exe reads it from
 			// there. The process is not awaited.
