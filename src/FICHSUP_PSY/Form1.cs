@@ -1114,9 +1114,9 @@ namespace FICHSUP_PSY
 
 			string sNomRef		= sPathWorkApp + ConfigurationManager.AppSettings["a01"]; 
 			string sPathRefLstFic	= sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"]; 
-			string sLibColFicIn = "champ";
-			string sLibColtableIn = "fichier";
-			string sChampPkExp = "aaa";
+			string Champ = "champ";
+			string sLibColFicIn = "fichier";
+			string sExtension = "aaa";
 
 			// Le nom des colonnes
 			string[] tabDataVol = new string[4];
@@ -1124,7 +1124,7 @@ namespace FICHSUP_PSY
 			tabDataVol[1] = "LIEUACT";
 			tabDataVol[2] = "NATURACT";
 			tabDataVol[3] = "CATPROFINT";
-			int iIndexcol = 3;
+			int iIndexColFormat = 3;
 			string nIdFinessGeo;
 			string nIdFinessJur;
 			string nIdPeriode;
@@ -1135,9 +1135,9 @@ namespace FICHSUP_PSY
 			nIdAnnee = m_oTrtBD.RechBDDParamByNom("Annee");
 			try
 			{
-				ISaisie Fiche = new ISaisie(sPathWorkApp, tabDataVol, sChampPkExp,
+				ISaisie Fiche = new ISaisie(sPathWorkApp, tabDataVol, sExtension,
 					nIdPeriode, nIdAnnee,
-					nIdFinessGeo, nIdFinessJur, sNomRef, sLibColFicIn, sPathRefLstFic, sLibColtableIn, iIndexcol);
+					nIdFinessGeo, nIdFinessJur, sNomRef, Champ, sPathRefLstFic, sLibColFicIn, iIndexColFormat);
 				Fiche.ShowDialog();
 			}
 			catch(Exception ex) 
@@ -1209,8 +1209,8 @@ namespace FICHSUP_PSY
 				// would then throw NullReferenceException.
 				DataRow foundRow = tabFicIn.Rows.Find(sExtension);
 				//Le row qui correspond
-				string exportColSortie = foundRow.ItemArray[iIndexColFormat].ToString();
-				string tpsFichierOutCtl = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
+				string sFormat = foundRow.ItemArray[iIndexColFormat].ToString();
+				string tpsFichierOutCtl = sPathWks + "\\" + sFormat + ".ctl.err.out.txt"; 
 				
 				int[] SizeCham = this.m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				
@@ -1468,8 +1468,8 @@ namespace FICHSUP_PSY
 				tabFicIn.PrimaryKey = colPK;
 				DataRow foundRow = tabFicIn.Rows.Find(sExtension);
 				//Le row qui correspond
-				String exportColSortie = foundRow.ItemArray[iIndexColFormat].ToString();
-				String tpsFichierOutCtl = sPathWks + "\\" + exportColSortie + ".ctl.err.out.txt"; 
+				String sFormat = foundRow.ItemArray[iIndexColFormat].ToString();
+				String tpsFichierOutCtl = sPathWks + "\\" + sFormat + ".ctl.err.out.txt"; 
 				
 				int[] tabSizeCham = m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				if (!m_oMet.CreateFolder(sPathAppDir))
@@ -1974,10 +1974,10 @@ namespace FICHSUP_PSY
 		public bool ExpEnvoiEpop(string sNomTt, string sPathEpop)
 		{
 			//Ouverture du fichier .ini
-			IniFile I = new IniFile(sPathEpop + @"\epop.ini"); 
+			IniFile ini = new IniFile(sPathEpop + @"\epop.ini"); 
 			// The name is written into epop.ini before launch because e-POP.exe reads it from
 			// there. The process is not awaited.
-			I.IniWriteValue("export", "nomfic", sNomTt);
+			ini.IniWriteValue("export", "nomfic", sNomTt);
 
 			try 
 			{
