@@ -23,7 +23,7 @@ namespace nsApropos
 		/// <summary>
 		/// Application path given by the caller, passed on to InfoCfg.
 		/// </summary>
-		private string _sPathIni;
+		private string _sPathApp;
 
 		/// <summary>
 		/// Designer container. Nothing is added to it here, hence the null check in Dispose.
@@ -35,7 +35,7 @@ namespace nsApropos
 		public Apropos(string sPathApp)
 		{
 			InitializeComponent();
-			_sPathIni = sPathApp;
+			_sPathApp = sPathApp;
 			_utilc = new Util();
 			// The business object comes from a new Util instance rather than being created here.
 			metier = _utilc._oMet;
@@ -164,7 +164,7 @@ namespace nsApropos
 
 			// Version and signature are read from the file named by the "cfg" setting, appended
 			// to the executable's folder.
-			metier.InfoCfg(_sPathIni, out sVersion, out sSignature,fi.DirectoryName + ConfigurationManager.AppSettings["cfg"]);
+			metier.InfoCfg(_sPathApp, out sVersion, out sSignature,fi.DirectoryName + ConfigurationManager.AppSettings["cfg"]);
 
 			lbRef.Text = "Pour tout problème concernant ce logiciel, veuillez contacter le support technique de l'QUATEVIA par téléphone au 01 23 45 67 89 ou par courrier electronique à: support@editeur.example";
 								  

@@ -483,8 +483,8 @@ namespace FICHSUP_PSY.Interface_graphique
 
 			AccesBD sqlAcces = new AccesBD() ;
 
-			// Column index of the start date passed to the table style builder.
-			int iPosDateDeb = 5;
+			// Column of the format file whose values head the grid columns (libelle).
+			int iPosNomRef = 5;
 
 			//Remplissage de la datagrid
 
@@ -503,7 +503,7 @@ namespace FICHSUP_PSY.Interface_graphique
 			// Binding must happen before the table style is applied, because the style is built
 			// from this same table; the returned grid replaces the field.
 			this.dataGrid1.DataSource=dt;
-			dataGrid1 = m_CMetier.AjoutDataGridTableStyle(sPathApp,dataGrid1,sNomRefFic,sNomTableRefFic,sNomRef,sNomTableRef,dt,numcol,iIndexFic,iPosTyp,iPosDateDeb,sNomKey);
+			dataGrid1 = m_CMetier.AjoutDataGridTableStyle(sPathApp,dataGrid1,sNomRefFic,sNomTableRefFic,sNomRef,sNomTableRef,dt,numcol,iIndexFic,iPosTyp,iPosNomRef,sNomKey);
 
 			return dt ;
 		}

@@ -342,7 +342,7 @@ namespace FICHSUP_PSY.metier
 			string[] sListNomChamps=null;
 			if(dtGrid==null) return null;
 
-			DataGridTableStyle TStyle_4=new DataGridTableStyle();
+			DataGridTableStyle TStyle=new DataGridTableStyle();
 			if(dt==null) return null;
 			//Datatable lié avec le fichier de référence des fichiers
 			DataTable dtRefFic=fmt.ReadXmlToDatatable(sNomRefFic,sNomTableRefFic);
@@ -358,7 +358,7 @@ namespace FICHSUP_PSY.metier
 			// file's names are not loaded.
 			if(stest!="*")sListNomChamps=RecupListNomChamps(dtFmtNomCol,iPosNomRef);
 			//mise ne place d'une entête
-			TStyle_4.MappingName = dt.TableName;
+			TStyle.MappingName = dt.TableName;
 			int j=0;
 			//on teste si l'on veut faire apparaitre toutes les colonnes du fichier ou pas
 			int nbcol=0;
@@ -369,19 +369,19 @@ namespace FICHSUP_PSY.metier
 				nbcol=dt.Columns.Count;
 				for(int i=0;i<dt.Columns.Count;i++)
 				{
-					DataGridTextBoxColumn TBCol_4 = new DataGridTextBoxColumn();
-					TBCol_4.MappingName = dt.Columns[i].ColumnName;
+					DataGridTextBoxColumn TBCol = new DataGridTextBoxColumn();
+					TBCol.MappingName = dt.Columns[i].ColumnName;
 					if(stest=="*"||i==0)
 					{ 
-						TBCol_4.HeaderText = dt.Columns[i].ColumnName;
+						TBCol.HeaderText = dt.Columns[i].ColumnName;
 					}
 					else
 					{
 						// Headers are taken by position, so row i of the format table must
 						// describe column i of dt. Column 0 always keeps its own name.
-						TBCol_4.HeaderText = sListNomChamps[i];
+						TBCol.HeaderText = sListNomChamps[i];
 					}
-					TStyle_4.GridColumnStyles.Add(TBCol_4);
+					TStyle.GridColumnStyles.Add(TBCol);
 				}
 			}
 			else
@@ -395,29 +395,29 @@ namespace FICHSUP_PSY.metier
 					}
 					if(j>=numcol.Length)
 					{
-						DataGridTextBoxColumn TBCol_4 = new DataGridTextBoxColumn();
-						TBCol_4.MappingName = dt.Columns[i].ColumnName;
+						DataGridTextBoxColumn TBCol = new DataGridTextBoxColumn();
+						TBCol.MappingName = dt.Columns[i].ColumnName;
 						if(stest=="*"||i==0)
 						{
-							TBCol_4.HeaderText = dt.Columns[i].ColumnName;
+							TBCol.HeaderText = dt.Columns[i].ColumnName;
 						}
 						else
 						{
-							TBCol_4.HeaderText =sListNomChamps[i];
+							TBCol.HeaderText =sListNomChamps[i];
 						}
-						TStyle_4.GridColumnStyles.Add(TBCol_4);
+						TStyle.GridColumnStyles.Add(TBCol);
 					}
 				}
 			}
 			dtGrid.TableStyles.Clear();
-			dtGrid.TableStyles.Add(TStyle_4);
+			dtGrid.TableStyles.Add(TStyle);
 			for(int i=0;i<nbcol;i++)
 			{
 				if(i==0)
 				{
 					// The first column is hidden (width 0) only when its header equals the primary
 					// key name.
-					if(TStyle_4.GridColumnStyles[i].HeaderText == sNomPrimaryKey)TStyle_4.GridColumnStyles[i].Width=0;
+					if(TStyle.GridColumnStyles[i].HeaderText == sNomPrimaryKey)TStyle.GridColumnStyles[i].Width=0;
 				}
 				else
 				{
@@ -426,7 +426,7 @@ namespace FICHSUP_PSY.metier
 					{ 
 						// With no rows, AutoSizeCol leaves widths untouched, so the remaining
 						// columns share the grid width equally.
-						TStyle_4.GridColumnStyles[i].Width = (dtGrid.Width)/(nbcol-1);
+						TStyle.GridColumnStyles[i].Width = (dtGrid.Width)/(nbcol-1);
 					}
 				}
 			}
