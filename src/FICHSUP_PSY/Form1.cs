@@ -925,7 +925,7 @@ namespace FICHSUP_PSY
 			int iNbLu;
 			int iNbOK;
 			int iNbKO;
-			bool bReplace;
+			bool bAffCart;
 			
 			string[] tabListFichierReplace = new string[1];
 			tabListFichierReplace[0] = "rpa";
@@ -994,7 +994,7 @@ namespace FICHSUP_PSY
 				int iPosRefFmt = 5;
 				int iPosNomRef = 6;
 				int iPosTaillRef = 0;
-				bReplace = true;
+				bAffCart = true;
 				string refpath = sPathWorkApp + ConfigurationManager.AppSettings["repref"];
 				char sep = '|';
 				string tableTmp = "Tmp" + sExtension;
@@ -1026,11 +1026,11 @@ namespace FICHSUP_PSY
 						m_oMet.DecoupFic(sPathWorkApp, sProduct, tmpseq, sFicSaveSql, 
 							sPathLog, sNomRef, Champ, sLibColTaillePk, 
 							out iNbLu, out iNbOK, out iNbKO);
-						bReplace = false;
+						bAffCart = false;
 						m_oMet.CompParamFic(sPathWorkApp, sFicSaveSql, sFicAControler,
 							sPathLog, sProduct, sNomRef,
 							Champ, sLibColLibelle,sColDateActe,sLibColTaillePk,
-							out iNbLu, out iNbOK, out iNbKO, bReplace);
+							out iNbLu, out iNbOK, out iNbKO, bAffCart);
 						if (iNbKO > 0)
 						{
 							Util.OuvrirDocument(sPathLog).WaitForExit();
@@ -1052,7 +1052,7 @@ namespace FICHSUP_PSY
 						out iNbLu, out iNbOK, out iNbKO);
 					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierInCtl, sPathLog, 
                         sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
-                        iNbLu, iNbOK, iNbKO, bReplace);
+                        iNbLu, iNbOK, iNbKO, bAffCart);
 					if (iNbKO > 0)
 					{
 						Util.OuvrirDocument(sPathLog).WaitForExit();
@@ -1165,7 +1165,7 @@ namespace FICHSUP_PSY
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
 			string temp = "";
 			String sPathAppDir = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
-			string sFicSaveResult = "";
+			string refpath = "";
 			int iNbLu = 0;
 			int iNbOK = 0;
 			int iNbKO = 0;
@@ -1181,7 +1181,7 @@ namespace FICHSUP_PSY
 			
 			string sExtension = "aaa";
 			int TotalComptage;
-			bool bReplace = false;
+			bool bAffCart = false;
 			char sep = '|';
 			try 
 			{
@@ -1290,11 +1290,11 @@ namespace FICHSUP_PSY
 
 				//	verification tailles du fixe
 				m_oFmt.ControlValidFic(sNomRef, sFicSaveSql, 
-					tpsFichierOutCtl, pathFicsorPrefixe, sFicSaveResult, 
+					tpsFichierOutCtl, pathFicsorPrefixe, refpath, 
 					out iNbLu, out iNbOK, out iNbKO);
 				m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierOutCtl, sPathLog,
 					sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
-					iNbLu, iNbOK, iNbKO, bReplace);
+					iNbLu, iNbOK, iNbKO, bAffCart);
 
 				//effacement des fichiers intermédiaires
 				File.Delete(sFicSaveSql);
@@ -1427,7 +1427,7 @@ namespace FICHSUP_PSY
 			string sProduct = System.Windows.Forms.Application.ProductName + " " + System.Windows.Forms.Application.ProductVersion;
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
 			string sPathRefLstFic = sPathWorkApp + ConfigurationManager.AppSettings["RefLstFic"];
-			string sFicSaveResult = "";
+			string refpath = "";
 			int iNbLu = 0;
 			int iNbOK = 0;
 			int iNbKO = 0;
@@ -1443,7 +1443,7 @@ namespace FICHSUP_PSY
 			
 			string sExtension = "aaa";
 			int TotalComptage;
-			bool bReplace = false;
+			bool bAffCart = false;
 			char sep = '|';
 			try 
 			{
@@ -1562,10 +1562,10 @@ namespace FICHSUP_PSY
 
 					//	verification tailles du fixe
 					m_oFmt.ControlValidFic(sNomRef, sFicSaveSql, tpsFichierOutCtl, pathFichier, 
-						sFicSaveResult, out iNbLu, out iNbOK, out iNbKO);
+						refpath, out iNbLu, out iNbOK, out iNbKO);
 					m_oFmt.InterpretValidFic(sPathWorkApp, sProduct, tpsFichierOutCtl, sPathLog,
 						sep, iPosRefErr, iPosRefFmt, sNomRef, Champ, 
-						iNbLu, iNbOK, iNbKO, bReplace);
+						iNbLu, iNbOK, iNbKO, bAffCart);
 
 					//effacement des fichiers intermédiaires
 					File.Delete(sFicSaveSql);
