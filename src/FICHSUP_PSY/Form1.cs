@@ -1164,7 +1164,7 @@ namespace FICHSUP_PSY
 			string sProduct = System.Windows.Forms.Application.ProductName + " " + System.Windows.Forms.Application.ProductVersion;
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
 			string temp = "";
-			String sPathAppDir = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
+			String sRepertoire = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
 			string refpath = "";
 			int iNbLu = 0;
 			int iNbOK = 0;
@@ -1214,7 +1214,7 @@ namespace FICHSUP_PSY
 				
 				int[] SizeCham = this.m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
 				
-				if (!this.m_oMet.CreateFolder(sPathAppDir))
+				if (!this.m_oMet.CreateFolder(sRepertoire))
 				{
 					throw new Exception("Impossible de créer le dossier ");
 				}
@@ -1421,8 +1421,8 @@ namespace FICHSUP_PSY
             }
             String sPathLog = sPathWorkApp + ConfigurationManager.AppSettings["logout"];
 			string temp = "";
-			String sPathAppDir = ""; 
-			sPathAppDir = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
+			String sRepertoire = ""; 
+			sRepertoire = sPathLog.Substring(0, sPathLog.LastIndexOf("\\"));
             string sNomRef = sPathWorkApp + ConfigurationManager.AppSettings["a01_exp"]; 
 			string sProduct = System.Windows.Forms.Application.ProductName + " " + System.Windows.Forms.Application.ProductVersion;
 			string sPathWks = sPathWorkApp + ConfigurationManager.AppSettings["wks"];
@@ -1472,7 +1472,7 @@ namespace FICHSUP_PSY
 				String tpsFichierOutCtl = sPathWks + "\\" + sFormat + ".ctl.err.out.txt"; 
 				
 				int[] tabSizeCham = m_oMet.RecupListTailleChamps(tabTableInfo, iPosTaillRef);
-				if (!m_oMet.CreateFolder(sPathAppDir))
+				if (!m_oMet.CreateFolder(sRepertoire))
 				{
 					throw new Exception("Impossible de créer le dossier ");
 				}
@@ -1530,17 +1530,17 @@ namespace FICHSUP_PSY
 				if (DialogResult.OK == SaveFicExp.ShowDialog()) 
 				{
 					string nomFic = _Finess + "." + nIdAnnee + "." + System.Convert.ToString(System.Convert.ToInt32(nIdPeriode) * 3 );
-					sPathAppDir = SaveFicExp.FileName;
-					sPathAppDir = Path.GetDirectoryName(sPathAppDir);
+					sRepertoire = SaveFicExp.FileName;
+					sRepertoire = Path.GetDirectoryName(sRepertoire);
 
 					// The user's chosen file name only sets the target folder. The zip name is
 					// always rebuilt from FINESS, year and period times 3.
-					String pathFichierZip = sPathAppDir + "\\" + nomFic + ".ambp.zip";
+					String pathFichierZip = sRepertoire + "\\" + nomFic + ".ambp.zip";
 					String pathFichier = sPathWks + "\\" + nomFic + ".ambp";
 
 					// This rejects a target folder that is the work folder or inside it. The check
 					// uses the folder of the chosen name, not the name itself.
-					if (!m_oMet.isThePathCorrect(sPathAppDir, sPathWorkApp))
+					if (!m_oMet.isThePathCorrect(sRepertoire, sPathWorkApp))
 					{
 						throw new Exception("Vous ne pouvez pas enregistrer le fichier dans ce répertoire ou ses sous-répertoires");
 					}
@@ -1604,7 +1604,7 @@ namespace FICHSUP_PSY
 					lBasket.AddFile(pathFichierZip);
 					// The basket writes its export into the chosen folder. After that the
 					// intermediate zip is deleted, so only the exported output remains.
-					lBasket.Export(sPathAppDir);
+					lBasket.Export(sRepertoire);
 					//Suppression Fichier Zip
 
 					File.Delete(pathFichierZip);
